@@ -58,48 +58,48 @@ namespace TelviDex
         /// 텔레그램 API URL
         /// </summary>
 
-        public const string TELEGRAM_URL = "https://api.telegram.org/bot";
+        public static readonly string TELEGRAM_URL = Environment.GetEnvironmentVariable("TELVIDEX_TELEGRAM_URL") ?? "https://api.telegram.org/bot";
         /// <summary>
         /// pelnevex 퍼블릭 웹소켓 URL
         /// </summary>
 
-        public const string MANGO_WEBSOCKET_PUBLIC_URL = "wss://ws.valranex.example";
+        public static readonly string MANGO_WEBSOCKET_PUBLIC_URL = Environment.GetEnvironmentVariable("TELVIDEX_SIGNAL_URL") ?? "wss://ws.valranex.example";
 
         /// <summary>
         /// pelnevex API URL
         /// </summary>
 
-        public const string SERVER_URL = "https://api.valranex.example";
+        public static readonly string SERVER_URL = Environment.GetEnvironmentVariable("TELVIDEX_SERVER_URL") ?? "https://api.valranex.example";
 
         /// <summary>
         /// 승인키 확인 URL
         /// </summary>
 
-        public const string CHECK_APPROVE_KEY_URL = SERVER_URL + "/client/checkApproveKey";
+        public static readonly string CHECK_APPROVE_KEY_URL = SERVER_URL + "/client/checkApproveKey";
 
         /// <summary>
         /// 승인키 만기 시간 조회 URL
         /// </summary>
 
-        public const string GET_APPROVE_KEY_VALID_URL = SERVER_URL + "/client/getApproveKeyValid";
+        public static readonly string GET_APPROVE_KEY_VALID_URL = SERVER_URL + "/client/getApproveKeyValid";
 
         /// <summary>
         /// 승인키 등록  URL
         /// </summary>
 
-        public const string RESISTER_APPROVE_KEY_URL = SERVER_URL + "/client/registerApproveKey";
+        public static readonly string RESISTER_APPROVE_KEY_URL = SERVER_URL + "/client/registerApproveKey";
 
         /// <summary>
         /// 앱 버전 확인  URL
         /// </summary>
 
-        public const string CHECK_APP_VERSION_URL = SERVER_URL + "/client/checkAppVersion";
+        public static readonly string CHECK_APP_VERSION_URL = SERVER_URL + "/client/checkAppVersion";
 
         /// <summary>
         /// 승인키 상세 정보 조회  URL
         /// </summary>
 
-        public const string GET_APPROVE_KEY_DETAIL_URL = SERVER_URL + "/client/getApproveKeyDetail";
+        public static readonly string GET_APPROVE_KEY_DETAIL_URL = SERVER_URL + "/client/getApproveKeyDetail";
 
         /// <summary>
         /// 거래소

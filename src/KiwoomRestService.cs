@@ -13,7 +13,7 @@ namespace TelviDex
     /// </summary>
     public class KiwoomRestService
     {
-        private const string BASE_URL = "https://api.kiwoom.com";
+        private static readonly string BASE_URL = Environment.GetEnvironmentVariable("TELVIDEX_KIWOOM_REST_URL") ?? "https://api.kiwoom.com";
 
         // HttpClient 싱글톤
         private static readonly HttpClient _http = new HttpClient();
@@ -49,9 +49,7 @@ namespace TelviDex
                 ["appkey"]     = appKey,
                 ["secretkey"]  = secretKey
             };
-            // This builds the full URL literally instead of using BASE_URL. Changing the host
-            // means editing both places.
-            var request = new HttpRequestMessage(HttpMethod.Post, "https://api.kiwoom.com/oauth2/token");
+            var request = new HttpRequestMessage(HttpMethod.Post, BASE_URL + "/oauth2/token");
             request.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
 
             try

@@ -22,7 +22,7 @@ namespace TelviDex
     public class KiwoomWebSocketService
     {
         // ── 상수
-        private const string WS_URL = "wss://api.kiwoom.com:10000/api/dostk/websocket";
+        private static readonly string WS_URL = Environment.GetEnvironmentVariable("TELVIDEX_KIWOOM_WS_URL") ?? "wss://api.kiwoom.com:10000/api/dostk/websocket";
 
         // ── 웹소켓 객체
         private ClientWebSocket _ws;

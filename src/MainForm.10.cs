@@ -1,4 +1,3 @@
-using AxKHOpenAPILib;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -584,7 +583,7 @@ namespace TelviDex
                 using (HttpClient httpClient = new HttpClient())
                 {
                     httpClient.Timeout = TimeSpan.FromSeconds(5); // 타임아웃 설정
-                    HttpResponseMessage responseMessage = await httpClient.PostAsync("https://api.valranex.example/client/getApproveKeyValid", sendData);
+                    HttpResponseMessage responseMessage = await httpClient.PostAsync(Constants.GET_APPROVE_KEY_VALID_URL, sendData);
                     using (HttpContent content = responseMessage.Content)
                     {
                         string dataStr = await content.ReadAsStringAsync();
@@ -698,7 +697,7 @@ namespace TelviDex
                 using (HttpClient httpClient = new HttpClient())
                 {
                     httpClient.Timeout = TimeSpan.FromSeconds(5); // 타임아웃 설정
-                    HttpResponseMessage responseMessage = await httpClient.PostAsync("https://api.valranex.example/client/checkAppVersion", sendData);
+                    HttpResponseMessage responseMessage = await httpClient.PostAsync(Constants.CHECK_APP_VERSION_URL, sendData);
                     using (HttpContent content = responseMessage.Content)
                     {
                         string dataStr = await content.ReadAsStringAsync();

@@ -1,4 +1,3 @@
-using TelviDex.Properties;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -7,7 +6,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using System.Windows;
-using AxKHOpenAPILib;
 
 namespace TelviDex
 {

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Net.Http;
 using System.Management;
-using TelviDex.Properties;
 
 namespace TelviDex
 {

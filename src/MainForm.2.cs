@@ -143,7 +143,6 @@ namespace TelviDex
 
         string _mangoState = "disconnected";
 
-        DateTime lastCodeListRequestTime = DateTime.MinValue;
 
         readonly Dictionary<string, DateTime> timeSellLockList = new Dictionary<string, DateTime>();
 
@@ -434,7 +433,7 @@ namespace TelviDex
                     // A five-second limit. A timeout lands in the catch block as an error message.
                     client.Timeout = TimeSpan.FromSeconds(5);
 
-                    using (HttpResponseMessage response = await client.PostAsync("https://api.valranex.example/client/registerApproveKey", sendData))
+                    using (HttpResponseMessage response = await client.PostAsync(Constants.RESISTER_APPROVE_KEY_URL, sendData))
                     using (HttpContent content = response.Content)
                     {
                         string responseData = await content.ReadAsStringAsync();
@@ -526,7 +525,7 @@ namespace TelviDex
                 {
                     client.Timeout = TimeSpan.FromSeconds(5);
 
-                    using (HttpResponseMessage response = await client.PostAsync("https://api.valranex.example/client/getApproveKeyDetail", sendData))
+                    using (HttpResponseMessage response = await client.PostAsync(Constants.GET_APPROVE_KEY_DETAIL_URL, sendData))
                     using (HttpContent content = response.Content)
                     {
                         string responseData = await content.ReadAsStringAsync();

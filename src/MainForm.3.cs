@@ -15,9 +15,7 @@ namespace TelviDex
 {
     public partial class MainForm : Form
     {
-        private KiwoomApiAdapter openApi { get; }
 
-        private bool isTrading { get; set; }
 
         // 조건식 검색 중지하기
         public void stopCondition()
@@ -458,7 +456,7 @@ namespace TelviDex
             // Otherwise the previous text stays.
             if (!string.IsNullOrEmpty(summary))
             {
-                this.amountLabel6.Text = string.Format("{0:N0}", this.ToLong(summary)).ToString().Trim();
+                this.amountLabel6.Text = string.Format("{0:N0}", ToLong(summary)).ToString().Trim();
             }
 
             // Row j matches item j because the grid was cleared first. Profit shows red when above

@@ -1,4 +1,3 @@
-using TelviDex.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +7,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Threading.Tasks;
 using System.Management;
-using TelviDex.lib;
 
 namespace TelviDex
 {

@@ -1,8 +1,4 @@
-using Kiwoom.Http;
-using Kiwoom.Http.Client;
-using Kiwoom.Http.Stockinfo.Response;
 using Microsoft.Win32;
-using MyStock;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -200,7 +200,7 @@ namespace TelviDex
                         };
 
                         var urlContent = new FormUrlEncodedContent(param);
-                        string url = "https://api.telegram.org/bot" + _tokenValue + "/sendMessage";
+                        string url = Constants.TELEGRAM_URL + _tokenValue + "/sendMessage";
 
                         using (HttpClient client = new HttpClient())
                         {

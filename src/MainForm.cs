@@ -50,10 +50,6 @@ namespace TelviDex
         /// non-null image here needs Dispose when the form is torn down.
         /// </summary>
         private Bitmap _imgGreen, _imgGreenDim, _imgRed, _imgBlue, _imgBlueDim, _imgGray, _imgYellow;
-        /// <summary>
-        /// Not initialised, so it starts false.
-        /// </summary>
-        private bool isDayLiquidating;
 
         /// <summary>
         /// The Windows Forms designer container. Components added to it, such as the timers and

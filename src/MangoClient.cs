@@ -31,7 +31,7 @@ namespace TelviDex
             _cts = new CancellationTokenSource();
 
             var loginToken = approveKey;
-            var serverUri = $"wss://signals.example?token={loginToken}";
+            var serverUri = $"{Constants.MANGO_WEBSOCKET_PUBLIC_URL}?token={loginToken}";
 
             while (_running)
             {

@@ -6,7 +6,7 @@ namespace TelviDex
     /// Member and licence details read from a JSON server reply. Any field missing from the reply
     /// stays null.
     /// </summary>
-    public class MemberModel
+    public partial class MemberModel
     {
         /// <summary>
         /// Empty constructor used when the object is filled by a serializer or by hand.

@@ -4,13 +4,13 @@ using System.Collections.Generic;
 
 namespace TelviDex
 {
-    class MemberModel
+    partial class MemberModel
     {
         /// <summary>
         /// 만료일
         /// </summary>
 
-        public static string memberId = "", password = "", approveKey = "", expirationDt = "";
+        public static string memberId = "", password = "", expirationDt = "";
 
         public static int allowOrderCnt = 0;
 

@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TelviDex.Tests
+{
+    /// <summary>
+    /// One UI thread with its own message loop for every form of the tests, as Application.Run gives the program.
+    /// </summary>
+    public static class Ui
+    {
+        private static Control marshal;
+
+        static Ui()
+        {
+            var ready = new ManualResetEvent(false);
+            var thread = new Thread(() =>
+            {
+                marshal = new Control();
+                marshal.CreateControl();
+                ready.Set();
+                Application.Run();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            ready.WaitOne();
+        }
+
+        public static T Run<T>(Func<T> func) => (T)marshal.Invoke(func);
+
+        public static void Run(Action action) => marshal.Invoke(action);
+
+        public static void WaitFor(Func<bool> condition, string what, int seconds = 20)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!Run(condition))
+            {
+                if (DateTime.Now > end) throw new TimeoutException("timed out waiting for " + what);
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>Texts of the message boxes open now; each is closed.</summary>
+        public static List<string> TakeMessageBoxes() => Run(() =>
+        {
+            var texts = new List<string>();
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+            {
+                var field = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                texts.Add(field?.GetValue(form) as string ?? form.Text);
+                form.DialogResult = DialogResult.OK;
+                form.Close();
+            }
+            return texts;
+        });
+
+        /// <summary>Waits until a message box holding the text is open, closes the open ones and gives their texts.</summary>
+        public static string WaitForMessageBox(string text, int seconds = 20)
+        {
+            WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm"), "a message box", seconds);
+            var texts = TakeMessageBoxes();
+            Xunit.Assert.Contains(texts, t => t.Contains(text));
+            return string.Join("\n", texts);
+        }
+    }
+
+    /// <summary>
+    /// The replacement servers of stubs/, started once for the test run; the program's address settings point at it.
+    /// </summary>
+    public static class Stub
+    {
+        public static readonly string Url;
+        private static readonly Process process;
+        private static readonly HttpClient http = new HttpClient();
+
+        static Stub()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Url = "http://127.0.0.1:" + port;
+
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(root, "stubs"))) root = Path.GetDirectoryName(root.TrimEnd('/', '\\'));
+            string dll = Directory.GetFiles(Path.Combine(root, "stubs", "bin"), "StubServer.dll", SearchOption.AllDirectories).First();
+            process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" " + Url)
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            });
+            process.OutputDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { process.Kill(); } catch { } };
+
+            Environment.SetEnvironmentVariable("TELVIDEX_KIWOOM_REST_URL", Url);
+            Environment.SetEnvironmentVariable("TELVIDEX_KIWOOM_WS_URL", Url.Replace("http://", "ws://") + "/api/dostk/websocket");
+            Environment.SetEnvironmentVariable("TELVIDEX_SERVER_URL", Url);
+            Environment.SetEnvironmentVariable("TELVIDEX_TELEGRAM_URL", Url + "/bot");
+            Environment.SetEnvironmentVariable("TELVIDEX_SIGNAL_URL", Url.Replace("http://", "ws://") + "/signal");
+
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (true)
+            {
+                try { State(); break; }
+                catch when (DateTime.Now < end) { Thread.Sleep(200); }
+            }
+        }
+
+        public static JObject State() => JObject.Parse(http.GetStringAsync(Url + "/control/state").Result);
+
+        public static void Control(string pathAndQuery)
+        {
+            http.PostAsync(Url + "/control/" + pathAndQuery, new StringContent("")).Result.EnsureSuccessStatusCode();
+        }
+    }
+
+    /// <summary>
+    /// The main form on the UI thread, as Program.Main makes it, with access to its controls and handlers.
+    /// </summary>
+    public sealed class Main : IDisposable
+    {
+        public readonly MainForm Form;
+
+        public Main(int profile = 1, bool clean = true)
+        {
+            Stub.Url.ToString();
+            Form = Ui.Run(() =>
+            {
+                Common.openApi = new KiwoomApiAdapter();
+                Common.isLogin = false;
+                Common.orderList.Clear();
+                Common.conditionObjectList.Clear();
+                Constants.ProfileIndex = profile;
+                if (clean && Directory.Exists(Constants.ProfileDir)) Directory.Delete(Constants.ProfileDir, true);
+                Constants.InitProfileDir();
+                var form = new MainForm();
+                form.Show();
+                return form;
+            });
+        }
+
+        public T Get<T>(string name) => Ui.Run(() => (T)Field(name).GetValue(Form));
+
+        public static FieldInfo Field(string name) => typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+
+        public object Call(string method, params object[] args) => Ui.Run(() =>
+            typeof(MainForm).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(Form, args));
+
+        public void Click(string button) => Ui.Run(() => Get<Button>(button).PerformClick());
+
+        public string Log => Ui.Run(() => Get<RichTextBox>("messagTextBox").Text);
+
+        public void Dispose()
+        {
+            Ui.TakeMessageBoxes();
+            Ui.Run(() => { Form.Close(); Form.Dispose(); });
+        }
+    }
+}
