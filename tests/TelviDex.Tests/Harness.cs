@@ -24,23 +24,31 @@ namespace TelviDex.Tests
 
         static Ui()
         {
+            // The thread touches no static member of this class: its initialiser is still running.
             var ready = new ManualResetEvent(false);
+            Control control = null;
             var thread = new Thread(() =>
             {
-                marshal = new Control();
-                marshal.CreateControl();
+                // An exception left by a closed form's late reply is printed, not shown in a dialog that would stop the loop.
+                Application.ThreadException += (s, e) => Console.Error.WriteLine(e.Exception);
+                control = new Control();
+                control.CreateControl();
                 ready.Set();
-                Application.Run();
+                // Program.Main's own loop, run on this thread, ends this one as well when its form closes.
+                while (true) Application.Run();
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
             thread.Start();
             ready.WaitOne();
+            marshal = control;
         }
 
         public static T Run<T>(Func<T> func) => (T)marshal.Invoke(func);
 
         public static void Run(Action action) => marshal.Invoke(action);
+
+        public static void Post(Action action) => marshal.BeginInvoke(action);
 
         public static void WaitFor(Func<bool> condition, string what, int seconds = 20)
         {
@@ -151,6 +159,9 @@ namespace TelviDex.Tests
                 form.Show();
                 return form;
             });
+            // The first idle's licence check ends in a warning: no key yet, or the licence server's refusal.
+            Ui.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm"), "the licence warning");
+            Ui.TakeMessageBoxes();
         }
 
         public T Get<T>(string name) => Ui.Run(() => (T)Field(name).GetValue(Form));
@@ -163,6 +174,33 @@ namespace TelviDex.Tests
         public void Click(string button) => Ui.Run(() => Get<Button>(button).PerformClick());
 
         public string Log => Ui.Run(() => Get<RichTextBox>("messagTextBox").Text);
+
+        /// <summary>Types the broker keys of stubs/data.json and saves them, as a user does.</summary>
+        public void EnterKeys(string apiKey = "STUB-APPKEY-0001", string secretKey = "STUB-SECRETKEY-0001")
+        {
+            Ui.Run(() =>
+            {
+                Get<TextBox>("apiKeyTextBox").Text = apiKey;
+                Get<TextBox>("secretKeyTextBox").Text = secretKey;
+            });
+            Click("saveButton");
+        }
+
+        /// <summary>
+        /// Logs in behind the licence: the signal server's CONNECT_SUCCESS, as a valid key would bring,
+        /// then the broker login, the account and the condition list.
+        /// </summary>
+        public void LoginBehindLicence()
+        {
+            EnterKeys();
+            Ui.Run(() => Form.Ws_OnMessageTradingView("{\"type\":\"CONNECT_SUCCESS\"}"));
+            Ui.WaitFor(() => Get<Label>("accountLabel").Text == "5012345678", "the account number");
+            Ui.WaitFor(() => Get<ComboBox>("buyConditionComboBox").Items.Count > 1, "the condition list");
+            Ui.Run(() =>
+            {
+                foreach (string button in new[] { "requestButton", "startButton", "allSellStockButton" }) Get<Button>(button).Enabled = true;
+            });
+        }
 
         public void Dispose()
         {

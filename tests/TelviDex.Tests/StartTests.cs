@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -18,15 +17,13 @@ namespace TelviDex.Tests
             string profileDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Profile_3");
             if (Directory.Exists(profileDir)) Directory.Delete(profileDir, true);
 
-            var thread = new Thread(() => typeof(MainForm).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "3" } }));
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+            Ui.Post(() => typeof(MainForm).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "3" } }));
             MainForm form = null;
             Ui.WaitFor(() => (form = Application.OpenForms.OfType<MainForm>().FirstOrDefault()) != null, "the main form");
 
             try
             {
-                Func<Func<string>, string> onForm = f => (string)form.Invoke(f);
+                Func<Func<string>, string> onForm = f => Ui.Run(f);
                 Assert.StartsWith("pelnevex-키움-플러스 [계정 3]", onForm(() => form.Text));
                 Assert.True(Directory.Exists(profileDir));
                 string log = onForm(() => ((RichTextBox)Main.Field("messagTextBox").GetValue(form)).Text);
@@ -39,19 +36,13 @@ namespace TelviDex.Tests
                 Assert.StartsWith("잔고_", columns);
 
                 // The first idle runs the licence check (no key yet: a warning) and the version check against the server setting.
-                DateTime end = DateTime.Now.AddSeconds(20);
-                while (!onForm(() => ((Button)Main.Field("updateButton").GetValue(form)).Text).Contains("★") && DateTime.Now < end) Thread.Sleep(200);
-                Assert.Contains("★", onForm(() => ((Button)Main.Field("updateButton").GetValue(form)).Text));
+                Ui.WaitFor(() => ((Button)Main.Field("updateButton").GetValue(form)).Text.Contains("★"), "the version check's notice");
                 Assert.Contains("먼저 인증키 등록을 하시기 바랍니다.", onForm(() => ((RichTextBox)Main.Field("messagTextBox").GetValue(form)).Text));
             }
             finally
             {
-                form.Invoke(new Action(() =>
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList()) box.Close();
-                    form.Close();
-                }));
-                Assert.True(thread.Join(10000));
+                Ui.TakeMessageBoxes();
+                Ui.Run(() => form.Close());
             }
         }
     }
