@@ -145,7 +145,7 @@ namespace TelviDex.Tests
 
         public Main(int profile = 1, bool clean = true)
         {
-            Stub.Url.ToString();
+            Stub.Control("reset");
             Form = Ui.Run(() =>
             {
                 Common.openApi = new KiwoomApiAdapter();
