@@ -171,7 +171,8 @@ namespace TelviDex
             this.amountLabel2.Text = string.Format("{0:N0}", KV.L(res.tot_evlt_amt));
             this.amountLabel3.Text = string.Format("{0:N0}", KV.L(res.tot_evlt_pl));
             this.amountLabel4.Text = string.Format("{0:N0}", KV.L(res.prsm_dpst_aset_amt));
-            this.amountLabel5.Text = string.Format("{0:F2}", KV.D(res.tot_prft_rt));
+            // The total profit rate from the server is divided by 100 before it is shown.
+            this.amountLabel5.Text = string.Format("{0:F2}", KV.D(res.tot_prft_rt) / 100.0);
 
             // 종목별 잔고 grid 초기화
             this.stockDataGridView.Rows.Clear();
