@@ -323,7 +323,15 @@ namespace TelviDex
         /// </summary>
         public void SendConditionStop(string condName, int condIndex)
         {
-            _ws.UnsubscribeCondition(condIndex, condName);
+            _ = SendConditionStopAsync(condName, condIndex);
+        }
+
+        // Queued behind the registrations still pending, so a stop soon after a start is not undone by them.
+        private async Task SendConditionStopAsync(string condName, int condIndex)
+        {
+            await _condRegLock.WaitAsync();
+            try { await _ws.UnsubscribeCondition(condIndex, condName); }
+            finally { _condRegLock.Release(); }
         }
 
         public KiwoomRestService Rest => _rest;

@@ -847,6 +847,7 @@ namespace TelviDex
             }
 
             // 같은 인증키가 다른 인스턴스에서 이미 사용 중이면 접속하지 않는다.
+            _authKeyMutex?.ReleaseMutex();
             _authKeyMutex?.Dispose();
             _authKeyMutex = null;
             bool createdNew;
@@ -889,6 +890,7 @@ namespace TelviDex
             }
             // The key lock is released even when no connection was open, so a failed connect does
             // not keep the key reserved.
+            _authKeyMutex?.ReleaseMutex();
             _authKeyMutex?.Dispose();
             _authKeyMutex = null;
         }

@@ -20,7 +20,7 @@ namespace TelviDex
 
         public bool IsConnected => _client?.State == WebSocketState.Open;
 
-        public void Stop() { _cts?.Cancel(); _running = false; }
+        public void Stop() { _cts?.Cancel(); _client?.Abort(); _running = false; }
 
         public async Task StartWebSocketClient(MainForm mainForm, string approveKey)
         {
