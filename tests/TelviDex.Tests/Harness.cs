@@ -205,7 +205,8 @@ namespace TelviDex.Tests
         public void Dispose()
         {
             Ui.TakeMessageBoxes();
-            Ui.Run(() => { Form.Close(); Form.Dispose(); });
+            // The broker socket goes too, so a later test's broker has no stale session registered.
+            Ui.Run(() => { Form.Close(); Form.Dispose(); Common.openApi.Ws.Disconnect(); });
         }
     }
 }
