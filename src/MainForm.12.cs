@@ -261,9 +261,8 @@ namespace TelviDex
                     DialogResult dialogResult = MessageBox.Show(message, "수동매수", MessageBoxButtons.YesNo);
                     if (dialogResult == DialogResult.Yes)
                     {
-                        // The order is placed only while a message loop is running, after the user
-                        // confirms. The dialog shows the budget, not quantity times price.
-                        if (Application.MessageLoop)
+                        // The order is placed after the user confirms. The dialog shows the budget,
+                        // not quantity times price.
                         {
                             CommonFunction.WriteMessage(this.messagTextBox, "-------------------------------------------");
                             CommonFunction.WriteMessage(this.messagTextBox, "[수동매수][" + stockName + "]");
