@@ -391,7 +391,11 @@ namespace TelviDex
         // 매뉴얼 버튼 클릭 이벤트 처리 함수
         private void manualButton_Click(object sender, EventArgs e)
         {
-            Process.Start(new ProcessStartInfo { FileName = "https://wikidocs.net/book/19649", UseShellExecute = true });
+            // Mono (6.8) hands no address on to the desktop through UseShellExecute; there it goes to xdg-open itself.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start("xdg-open", "https://wikidocs.net/book/19649");
+            else
+                Process.Start(new ProcessStartInfo { FileName = "https://wikidocs.net/book/19649", UseShellExecute = true });
         }
 
         // 인증키 등록 버튼 클릭
