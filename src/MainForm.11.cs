@@ -736,6 +736,8 @@ namespace TelviDex
             // Column 1 sells all of the orderable quantity and column 2 sells half of it, rounded
             // down. For example, 7 shares gives 3. Both ask for confirmation first. Columns 3 and
             // 4 only save the exclude flags through saveOrder.
+            // Mono raises no CurrentCellDirtyStateChanged, so the clicked box's new value is committed here before it is read.
+            this.stockDataGridView.CommitEdit(DataGridViewDataErrorContexts.Commit);
             if (e.ColumnIndex == 1 && e.RowIndex != -1)
             {
                 // 전체매도

@@ -53,7 +53,6 @@ namespace TelviDex.Tests
             }
             using (var main = new Main(clean: false))
             {
-                // Seeded before the login, whose own balance query would otherwise find nothing and rewrite the orders file.
                 SeedThreeHoldings();
                 main.LoginBehindLicence();
                 QueryAccount(main, 3);
@@ -133,12 +132,14 @@ namespace TelviDex.Tests
             Stub.Control("holding?code=035720&qty=20&price=44000");
         }
 
-        /// <summary>Ticks a check-box cell of the holdings grid and raises the grid's content click, as a click on the box does.</summary>
+        /// <summary>A click on a check-box cell of the holdings grid: the cell becomes current, and the grid's own content click
+        /// toggles the box and raises CellContentClick, as the mouse does.</summary>
         private static void Tick(Main main, string column, int index, string code) => Ui.Run(() =>
         {
+            var grid = main.Get<DataGridView>("stockDataGridView");
             int row = Row(main, code);
-            main.Get<DataGridView>("stockDataGridView")[column, row].Value = true;
-            main.Call("stockDataGridView_CellContentClick_1", main.Get<DataGridView>("stockDataGridView"), new DataGridViewCellEventArgs(index, row));
+            grid.CurrentCell = grid[column, row];
+            typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { new DataGridViewCellEventArgs(index, row) });
         });
 
         private static void QueryAccount(Main main, int rows)
