@@ -50,10 +50,13 @@ namespace TelviDex.Tests
 
         public static void Post(Action action) => marshal.BeginInvoke(action);
 
-        public static void WaitFor(Func<bool> condition, string what, int seconds = 20)
+        public static void WaitFor(Func<bool> condition, string what, int seconds = 20) => Until(() => Run(condition), what, seconds);
+
+        /// <summary>Polls on the test's own thread, for conditions that wait on the server.</summary>
+        public static void Until(Func<bool> condition, string what, int seconds = 20)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (!Run(condition))
+            while (!condition())
             {
                 if (DateTime.Now > end) throw new TimeoutException("timed out waiting for " + what);
                 Thread.Sleep(100);
@@ -153,7 +156,12 @@ namespace TelviDex.Tests
                 Common.orderList.Clear();
                 Common.conditionObjectList.Clear();
                 Constants.ProfileIndex = profile;
-                if (clean && Directory.Exists(Constants.ProfileDir)) Directory.Delete(Constants.ProfileDir, true);
+                // A form closed just before may still be writing its files there: try again.
+                for (int i = 0; clean && Directory.Exists(Constants.ProfileDir); i++)
+                {
+                    try { Directory.Delete(Constants.ProfileDir, true); }
+                    catch (IOException) when (i < 20) { Thread.Sleep(100); }
+                }
                 Constants.InitProfileDir();
                 var form = new MainForm();
                 form.Show();

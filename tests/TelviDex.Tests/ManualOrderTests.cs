@@ -23,12 +23,12 @@ namespace TelviDex.Tests
 
                 ClickCell(main, "stockDataGridView_CellContentClick_1", "stockDataGridView", 1, Row(main, "005930"));
                 Answer("매도수량 : 10", DialogResult.Yes);
-                Ui.WaitFor(() => Holding("005930") == null, "the sell of all 10 to fill");
+                Ui.Until(() => Holding("005930") == null, "the sell of all 10 to fill");
                 Ui.WaitFor(() => main.Get<DataGridView>("stockDataGridView").RowCount == 1, "the grid to follow the fill");
 
                 ClickCell(main, "stockDataGridView_CellContentClick_1", "stockDataGridView", 2, Row(main, "000660"));
                 Answer("매도수량 : 3", DialogResult.Yes);
-                Ui.WaitFor(() => (int?)Holding("000660")?["qty"] == 4, "the sell of half of 7 to fill");
+                Ui.Until(() => (int?)Holding("000660")?["qty"] == 4, "the sell of half of 7 to fill");
                 Assert.Equal(new[] { "005930 10", "000660 3" }, Orders("sell").Select(o => o["code"] + " " + o["qty"]));
             }
         }
@@ -63,7 +63,7 @@ namespace TelviDex.Tests
                 Ui.Post(() => main.Get<Button>("allSellStockButton").PerformClick());
                 Answer("전체종목 매도", DialogResult.Yes);
                 Ui.WaitFor(() => main.Log.Contains("전체종목매도가 실행되었습니다."), "the sell-all to finish");
-                Ui.WaitFor(() => Orders("sell").All(o => (string)o["status"] == "filled") && Orders("sell").Length == 2, "the sells to fill");
+                Ui.Until(() => Orders("sell").All(o => (string)o["status"] == "filled") && Orders("sell").Length == 2, "the sells to fill");
                 Assert.Equal(new[] { "000660 3", "035720 10" }, Orders("sell").Select(o => o["code"] + " " + o["qty"]).OrderBy(x => x));
                 Assert.Equal(10, (int)Holding("005930")["qty"]);
             }
@@ -97,14 +97,14 @@ namespace TelviDex.Tests
                 });
                 ClickCell(main, "conditionItemDataGridView_CellContentClick", "conditionItemDataGridView", 1, row);
                 Answer("매수금액 : 500,000", DialogResult.Yes);
-                Ui.WaitFor(() => Orders("buy").Length == 1, "the buy at the broker");
+                Ui.Until(() => Orders("buy").Length == 1, "the buy at the broker");
                 Assert.Equal("005930 7 70500 open", string.Join(" ", new[] { "code", "qty", "price", "status" }.Select(k => (string)Orders("buy")[0][k])));
 
                 Ui.Run(() => main.Form.Ws_OnMessageTradingView("{\"ticker\":\"005930\",\"exchange\":\"KRX\",\"action\":\"buy\",\"price\":\"71000\"}"));
                 QueryAccount(main, 1);
                 ClickCell(main, "stockDataGridView_CellContentClick_1", "stockDataGridView", 2, 0);
                 Answer("매도수량 : 3", DialogResult.Yes);
-                Ui.WaitFor(() => Orders("sell").Length == 1, "the sell at the broker");
+                Ui.Until(() => Orders("sell").Length == 1, "the sell at the broker");
                 Assert.Equal("000660 3 182500 open", string.Join(" ", new[] { "code", "qty", "price", "status" }.Select(k => (string)Orders("sell")[0][k])));
 
                 string[] lists = { "conditionItemDataGridView", "autoDataGridView", "tradingViewGridView" };
@@ -120,7 +120,7 @@ namespace TelviDex.Tests
                     string type = side == "buy" ? "매수" : "매도";
                     Ui.Run(() => main.Call("outstandingDataGridView_CellContentClick", outstanding, new DataGridViewCellEventArgs(0,
                         Enumerable.Range(0, outstanding.RowCount).First(i => outstanding["미체결_주문구분", i].Value.ToString().Contains(type)))));
-                    Ui.WaitFor(() => (string)Orders(side)[0]["status"] == "cancelled", "the " + side + " cancelled at the broker");
+                    Ui.Until(() => (string)Orders(side)[0]["status"] == "cancelled", "the " + side + " cancelled at the broker");
                 }
             }
         }

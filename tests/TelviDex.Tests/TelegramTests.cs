@@ -19,7 +19,7 @@ namespace TelviDex.Tests
                     main.Get<TextBox>("telegramChatIdTextBox").Text = "4242";
                 });
                 main.LoginBehindLicence();
-                Ui.WaitFor(() => Stub.State()["telegram"].Any(t => (string)t["chat_id"] == "4242" && ((string)t["text"]).Contains("키움 계좌에 로그인되었습니다.")), "the login notice");
+                Ui.Until(() => Stub.State()["telegram"].Any(t => (string)t["chat_id"] == "4242" && ((string)t["text"]).Contains("키움 계좌에 로그인되었습니다.")), "the login notice");
                 Assert.True(Stub.State()["telegram"].Where(t => (string)t["chat_id"] == "4242").All(t => (bool)t["tokenOk"]));
             }
         }

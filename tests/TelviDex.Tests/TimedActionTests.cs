@@ -24,7 +24,7 @@ namespace TelviDex.Tests
                     Common.openApi.SendOrder("주식주문", "5012345678", 1, "035720", 2, 30000, "00", "");
                     Common.openApi.SendOrder("매도주문", "5012345678", 2, "005930", 10, 90000, "00", "");
                 });
-                Ui.WaitFor(() => Orders().Count(o => (string)o["status"] == "open") == 2, "two resting limit orders");
+                Ui.Until(() => Orders().Count(o => (string)o["status"] == "open") == 2, "two resting limit orders");
                 main.Click("requestButton");
                 Ui.WaitFor(() => main.Get<DataGridView>("outstandingDataGridView").RowCount == 2, "the unfilled-orders grid");
 
@@ -83,7 +83,7 @@ namespace TelviDex.Tests
                 Assert.Equal(4, Orders().Count(o => (string)o["side"] == "buy" && (long)o["qty"] == 1));
 
                 TickAtMinute(main, "allSellDateTimePicker");
-                Ui.WaitFor(() => Orders().Count(o => (string)o["side"] == "sell" && (string)o["status"] == "filled") == 2, "both holdings sold");
+                Ui.Until(() => Orders().Count(o => (string)o["side"] == "sell" && (string)o["status"] == "filled") == 2, "both holdings sold");
                 Assert.Contains("당일청산(시간) 프로세스가 실행 되었습니다.", main.Log);
             }
         }
@@ -118,7 +118,7 @@ namespace TelviDex.Tests
                         main.Call("timer1_Tick", null, EventArgs.Empty);
                     });
                     Assert.Contains(limit.Text, main.Log);
-                    Ui.WaitFor(() => Orders().Any(o => (string)o["side"] == "sell" && (long)o["qty"] == 10), "the liquidation's sell");
+                    Ui.Until(() => Orders().Any(o => (string)o["side"] == "sell" && (long)o["qty"] == 10), "the liquidation's sell");
                 }
             }
         }

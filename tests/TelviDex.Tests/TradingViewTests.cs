@@ -22,7 +22,7 @@ namespace TelviDex.Tests
                 Assert.Contains(Orders(), o => (string)o["side"] == "buy" && (long)o["qty"] == 14 && (long)o["price"] == 71000);
 
                 Signal(main, "KRX", "005930", "71000", "close");
-                Ui.WaitFor(() => Orders().Any(o => (string)o["side"] == "sell" && (long)o["qty"] == 14 && (string)o["status"] == "filled"), "the sell of the holding");
+                Ui.Until(() => Orders().Any(o => (string)o["side"] == "sell" && (long)o["qty"] == 14 && (string)o["status"] == "filled"), "the sell of the holding");
                 Assert.Equal(2, Ui.Run(() => grid.RowCount));
             }
         }
@@ -53,7 +53,7 @@ namespace TelviDex.Tests
 
                 Ui.Run(() => main.Get<CheckBox>("delayBuyCheckBox").Checked = true);
                 Signal(main, "krx_dly", "005930", "71000", "open");
-                Ui.WaitFor(() => Orders().Count == 1, "the buy of the delayed signal");
+                Ui.Until(() => Orders().Count == 1, "the buy of the delayed signal");
             }
         }
 
