@@ -133,6 +133,9 @@ namespace TelviDex.Tests
 
         public static JObject State() => JObject.Parse(http.GetStringAsync(Url + "/control/state").Result);
 
+        /// <summary>Every order the broker has had, oldest first.</summary>
+        public static JArray Orders() => (JArray)State()["orders"];
+
         public static void Control(string pathAndQuery)
         {
             http.PostAsync(Url + "/control/" + pathAndQuery, new StringContent("")).Result.EnsureSuccessStatusCode();

@@ -215,7 +215,7 @@ namespace TelviDex.Tests
                 Set(main, "sellCondRateNumericUpDown", 30);
                 Hold(main, "005930");
                 Start(main);
-                Until(() => Stub.State()["conditions"].Any(c => (string)c["seq"] == "3" && c["registeredBy"].Any()), "the sell condition's registration");
+                Ui.Until(() => Stub.State()["conditions"].Any(c => (string)c["seq"] == "3" && c["registeredBy"].Any()), "the sell condition's registration");
 
                 Stub.Control("condition?seq=3&code=005930&in=true");
                 AssertOrder(Order(0), "sell", "005930", 3);
@@ -246,7 +246,7 @@ namespace TelviDex.Tests
             Stub.Control($"holding?code={code}&qty={qty}&price={price}");
             main.Click("requestButton");
             Ui.WaitFor(() => Cell(main, code, "잔고_보유수량") == qty.ToString("N0"), "the holding " + code);
-            Until(() => Stub.State()["priceSubscriptions"].Any(c => (string)c == code), "the price registration of " + code);
+            Ui.Until(() => Stub.State()["priceSubscriptions"].Any(c => (string)c == code), "the price registration of " + code);
         }
 
         private static void Start(Main main)
@@ -279,14 +279,13 @@ namespace TelviDex.Tests
             return null;
         }
 
-        private static JArray Orders() => (JArray)Stub.State()["orders"];
 
         /// <summary>The order with this index at the broker, once it has come, and no other after it.</summary>
         private static JToken Order(int index)
         {
-            Until(() => Orders().Count > index, "order " + index);
+            Ui.Until(() => Stub.Orders().Count > index, "order " + index);
             Thread.Sleep(300);
-            var orders = Orders();
+            var orders = Stub.Orders();
             Assert.Equal(index + 1, orders.Count);
             return orders[index];
         }
@@ -294,21 +293,11 @@ namespace TelviDex.Tests
         private static void NoOrder(int count)
         {
             Thread.Sleep(700);
-            Assert.Equal(count, Orders().Count);
+            Assert.Equal(count, Stub.Orders().Count);
         }
 
         private static void AssertOrder(JToken order, string side, string code, int qty) =>
             Assert.Equal($"{side} {code} {qty}", $"{order["side"]} {order["code"]} {order["qty"]}");
-
-        private static void Until(Func<bool> condition, string what, int seconds = 20)
-        {
-            DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (!condition())
-            {
-                if (DateTime.Now > end) throw new TimeoutException("timed out waiting for " + what);
-                Thread.Sleep(100);
-            }
-        }
 
         /// <summary>Delay and time sells keep HH:mm:ss times of today: a test near midnight waits for the new day.</summary>
         private static void PastMidnightGuard()

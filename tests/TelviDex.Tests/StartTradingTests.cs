@@ -34,14 +34,14 @@ namespace TelviDex.Tests
                 Ui.Run(() => main.Get<NumericUpDown>("buyCondAmountNumericUpDown2").Value = 100000);
                 main.Click("startButton");
 
-                Until(() => Registrations().Contains("1") && Registrations().Contains("3"), "CNSRREQ of seq 1 and 3");
+                Ui.Until(() => Registrations().Contains("1") && Registrations().Contains("3"), "CNSRREQ of seq 1 and 3");
                 Ui.WaitFor(() => Column(main, "conditionItemDataGridView", "조건종목_종목코드").OrderBy(c => c).SequenceEqual(new[] { "000660", "005930" }), "the members of 거래량급증");
                 Assert.False(Ui.Run(() => main.Get<Button>("startButton").Enabled));
                 Assert.True(Ui.Run(() => main.Get<Button>("stopButton").Enabled));
 
                 Stub.Control("condition?seq=3&code=035720&in=true");
-                Until(() => Orders().Count() == 1, "the buy order");
-                JToken order = Orders().Single();
+                Ui.Until(() => Stub.Orders().Count == 1, "the buy order");
+                JToken order = Stub.Orders().Single();
                 Assert.Equal(("035720", "buy", 2L, 45050L), ((string)order["code"], (string)order["side"], (long)order["qty"], (long)order["price"]));
                 Ui.WaitFor(() => Column(main, "stockDataGridView", "잔고_종목코드").Contains("035720"), "the holding");
                 Ui.WaitFor(() => Column(main, "autoDataGridView", "자동_구분").Contains("매수체결"), "the fill in the 자동매매 list");
@@ -66,14 +66,14 @@ namespace TelviDex.Tests
                 Assert.Empty(Registrations());
                 Stub.Control("condition?seq=3&code=035720&in=true");
                 System.Threading.Thread.Sleep(1500);
-                Assert.Empty(Orders());
+                Assert.Empty(Stub.Orders());
 
                 Ui.Run(() => main.Get<TextBox>("approveKeyTextBox").Text = "J10-LICENCE-KEY");
                 main.Click("saveButton");
                 for (int start = 1; start <= 2; start++)
                 {
                     Ui.Post(() => main.Get<Button>("startButton").PerformClick());
-                    Until(() => SignalConnections() == start, "signal connection " + start);
+                    Ui.Until(() => SignalConnections() == start, "signal connection " + start);
                     Ui.WaitFor(() => main.Log.Split('\n').Count(l => l.Contains("자동매매가 중지되었습니다.")) == start + 1, "the stop on the refusal");
                     Assert.Empty(Ui.TakeMessageBoxes());
                 }
@@ -95,11 +95,11 @@ namespace TelviDex.Tests
                 HitAndWaitForSkip(main, "035720", "매수설정 시간이 아닙니다.");
                 SetWindow(main, now.AddMinutes(1), now.AddMinutes(2));
                 HitAndWaitForSkip(main, "035720", "매수설정 시간이 아닙니다.");
-                Assert.Empty(Orders());
+                Assert.Empty(Stub.Orders());
 
                 SetWindow(main, now, now);
                 Hit("035720");
-                Until(() => Orders().Length == 1, "the buy in the window of this minute");
+                Ui.Until(() => Stub.Orders().Count == 1, "the buy in the window of this minute");
             }
         }
 
@@ -116,15 +116,15 @@ namespace TelviDex.Tests
                 Ui.Run(() => main.Get<NumericUpDown>("totalCountNumericUpDown").Value = 2);
                 HitAndWaitForSkip(main, "035720", "최대종목수를 초과 하였습니다.[최대종목수:2][보유종목수:2]");
                 HitAndWaitForSkip(main, "005930", "이미 보유중인 종목입니다.");
-                Assert.Empty(Orders());
+                Assert.Empty(Stub.Orders());
 
                 Ui.Run(() => main.Get<NumericUpDown>("totalCountNumericUpDown").Value = 3);
                 Hit("035720");
-                Until(() => Orders().Length == 1, "the buy below the limit");
+                Ui.Until(() => Stub.Orders().Count == 1, "the buy below the limit");
                 // The limit order five ticks under the price rests; the unfilled-orders grid shows it after the 접수 notice.
                 Ui.WaitFor(() => Column(main, "outstandingDataGridView", "미체결_종목코드").Contains("035720"), "the unfilled order");
                 HitAndWaitForSkip(main, "035720", "미체결 주문이 있는 종목입니다.");
-                Assert.Single(Orders());
+                Assert.Single(Stub.Orders());
             }
         }
 
@@ -137,7 +137,7 @@ namespace TelviDex.Tests
             SetBuying(main, orderType, hoga);
             Ui.Run(() => main.Get<NumericUpDown>("buyCondAmountNumericUpDown").Value = 100000);
             main.Click("startButton");
-            Until(() => Registrations().Contains("3"), "the registration of 눌림목");
+            Ui.Until(() => Registrations().Contains("3"), "the registration of 눌림목");
             return main;
         }
 
@@ -163,17 +163,6 @@ namespace TelviDex.Tests
             main.Get<DateTimePicker>("buyTimePicker1").Value = from;
             main.Get<DateTimePicker>("buyTimePicker2").Value = to;
         });
-
-        /// <summary>Waits for a state of the stub server, asked off the UI thread.</summary>
-        private static void Until(Func<bool> condition, string what, int seconds = 20)
-        {
-            DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (!condition())
-            {
-                if (DateTime.Now > end) throw new TimeoutException("timed out waiting for " + what);
-                System.Threading.Thread.Sleep(100);
-            }
-        }
 
         private static string ClickStartForBox(Main main)
         {
@@ -208,7 +197,5 @@ namespace TelviDex.Tests
             Stub.State()["sessions"].OrderBy(t => (int)t["id"]).Last()["conditions"].Select(t => (string)t).ToArray();
 
         private static int SignalConnections() => Stub.State()["events"].Count(t => ((string)t).Contains("signal connection"));
-
-        private static JToken[] Orders() => Stub.State()["orders"].ToArray();
     }
 }

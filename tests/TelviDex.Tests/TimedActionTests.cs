@@ -24,7 +24,7 @@ namespace TelviDex.Tests
                     Common.openApi.SendOrder("주식주문", "5012345678", 1, "035720", 2, 30000, "00", "");
                     Common.openApi.SendOrder("매도주문", "5012345678", 2, "005930", 10, 90000, "00", "");
                 });
-                Ui.Until(() => Orders().Count(o => (string)o["status"] == "open") == 2, "two resting limit orders");
+                Ui.Until(() => Stub.Orders().Count(o => (string)o["status"] == "open") == 2, "two resting limit orders");
                 main.Click("requestButton");
                 Ui.WaitFor(() => main.Get<DataGridView>("outstandingDataGridView").RowCount == 2, "the unfilled-orders grid");
 
@@ -80,10 +80,10 @@ namespace TelviDex.Tests
                 TickAtMinute(main, "allBuy2DateTimePicker");
                 Ui.WaitFor(() => Holdings(main) == 2, "the two codes bought again");
                 Assert.Contains("[당일매수(시초가)가 실행 되었습니다]", main.Log);
-                Assert.Equal(4, Orders().Count(o => (string)o["side"] == "buy" && (long)o["qty"] == 1));
+                Assert.Equal(4, Stub.Orders().Count(o => (string)o["side"] == "buy" && (long)o["qty"] == 1));
 
                 TickAtMinute(main, "allSellDateTimePicker");
-                Ui.Until(() => Orders().Count(o => (string)o["side"] == "sell" && (string)o["status"] == "filled") == 2, "both holdings sold");
+                Ui.Until(() => Stub.Orders().Count(o => (string)o["side"] == "sell" && (string)o["status"] == "filled") == 2, "both holdings sold");
                 Assert.Contains("당일청산(시간) 프로세스가 실행 되었습니다.", main.Log);
             }
         }
@@ -118,7 +118,7 @@ namespace TelviDex.Tests
                         main.Call("timer1_Tick", null, EventArgs.Empty);
                     });
                     Assert.Contains(limit.Text, main.Log);
-                    Ui.Until(() => Orders().Any(o => (string)o["side"] == "sell" && (long)o["qty"] == 10), "the liquidation's sell");
+                    Ui.Until(() => Stub.Orders().Any(o => (string)o["side"] == "sell" && (long)o["qty"] == 10), "the liquidation's sell");
                 }
             }
         }
@@ -160,7 +160,7 @@ namespace TelviDex.Tests
 
                 Assert.DoesNotContain("당일매수(", main.Log);
                 Assert.DoesNotContain("당일청산", main.Log);
-                Assert.Empty(Orders());
+                Assert.Empty(Stub.Orders());
             }
         }
 
@@ -189,9 +189,8 @@ namespace TelviDex.Tests
 
         private static int Holdings(Main main) => main.Get<DataGridView>("stockDataGridView").RowCount;
 
-        private static JArray Orders() => (JArray)Stub.State()["orders"];
 
-        private static JToken Order(string side, string type) => Orders().FirstOrDefault(o => (string)o["side"] == side && (string)o["type"] == type);
+        private static JToken Order(string side, string type) => Stub.Orders().FirstOrDefault(o => (string)o["side"] == side && (string)o["type"] == type);
 
         /// <summary>The timer compares HHmmss values of one day: a test that needs some seconds waits past midnight if they would cross it.</summary>
         private static void AwayFromMidnight(int seconds)

@@ -19,10 +19,10 @@ namespace TelviDex.Tests
                 Assert.Equal("삼성전자", Ui.Run(() => grid["tradingview_tickername", 0].Value));
                 Assert.Equal("open", Ui.Run(() => grid["tradingview_action", 0].Value));
                 Ui.WaitFor(() => HeldQty(main, "005930") == 14, "the bought holding in the grid");
-                Assert.Contains(Orders(), o => (string)o["side"] == "buy" && (long)o["qty"] == 14 && (long)o["price"] == 71000);
+                Assert.Contains(Stub.Orders(), o => (string)o["side"] == "buy" && (long)o["qty"] == 14 && (long)o["price"] == 71000);
 
                 Signal(main, "KRX", "005930", "71000", "close");
-                Ui.Until(() => Orders().Any(o => (string)o["side"] == "sell" && (long)o["qty"] == 14 && (string)o["status"] == "filled"), "the sell of the holding");
+                Ui.Until(() => Stub.Orders().Any(o => (string)o["side"] == "sell" && (long)o["qty"] == 14 && (string)o["status"] == "filled"), "the sell of the holding");
                 Assert.Equal(2, Ui.Run(() => grid.RowCount));
             }
         }
@@ -49,11 +49,11 @@ namespace TelviDex.Tests
                 Signal(main, "KRX", "005930", "71000", "buy");
                 Assert.Contains("주문구분(action) 값이 정확하지 않습니다", main.Log);
                 Assert.Equal(5, Ui.Run(() => main.Get<DataGridView>("tradingViewGridView").RowCount));
-                Assert.Empty(Orders());
+                Assert.Empty(Stub.Orders());
 
                 Ui.Run(() => main.Get<CheckBox>("delayBuyCheckBox").Checked = true);
                 Signal(main, "krx_dly", "005930", "71000", "open");
-                Ui.Until(() => Orders().Count == 1, "the buy of the delayed signal");
+                Ui.Until(() => Stub.Orders().Count == 1, "the buy of the delayed signal");
             }
         }
 
@@ -87,7 +87,7 @@ namespace TelviDex.Tests
                 Ui.Run(() => main.Get<CheckBox>("tvReBuyCheckBox").Checked = true);
                 Signal(main, "KRX", "005930", "71000", "open");
                 Assert.Contains("당일 매수했던 종목입니다.(매도후 재매수 안함 설정)", main.Log);
-                Assert.Equal(2, Orders().Count(o => (string)o["side"] == "buy"));
+                Assert.Equal(2, Stub.Orders().Count(o => (string)o["side"] == "buy"));
 
                 Ui.Run(() => main.Get<CheckBox>("tvReBuyCheckBox").Checked = false);
                 Signal(main, "KRX", "005930", "71000", "open");
@@ -144,6 +144,5 @@ namespace TelviDex.Tests
             return 0;
         }
 
-        private static JArray Orders() => (JArray)Stub.State()["orders"];
     }
 }
