@@ -309,9 +309,10 @@ namespace TelviDex
                 {
                     await Task.Delay(3000, cts.Token);
                     // Delay can complete at the same moment Cancel is called, so the token is
-                    // checked again before reconfirming.
-                    if (!cts.IsCancellationRequested)
-                        await _ws.ReconfirmConditionsAsync();
+                    // checked again before reconfirming; a stop waits behind a reconfirm under way.
+                    await _condRegLock.WaitAsync();
+                    try { if (!cts.IsCancellationRequested) await _ws.ReconfirmConditionsAsync(); }
+                    finally { _condRegLock.Release(); }
                 }
                 catch (TaskCanceledException) { }
                 catch (Exception ex) { Console.WriteLine($"[Adapter] 확인 재등록 예외: {ex.Message}"); }
@@ -326,11 +327,11 @@ namespace TelviDex
             _ = SendConditionStopAsync(condName, condIndex);
         }
 
-        // Queued behind the registrations still pending, so a stop soon after a start is not undone by them.
+        // Queued behind the registrations still pending and cancels their reconfirm, so a stop soon after a start is not undone.
         private async Task SendConditionStopAsync(string condName, int condIndex)
         {
             await _condRegLock.WaitAsync();
-            try { await _ws.UnsubscribeCondition(condIndex, condName); }
+            try { _reconfirmCts?.Cancel(); await _ws.UnsubscribeCondition(condIndex, condName); }
             finally { _condRegLock.Release(); }
         }
 

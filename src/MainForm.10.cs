@@ -50,22 +50,22 @@ namespace TelviDex
                 }
                 else if ("FORCE_DISCONNECT".Equals(wsData.type))
                 {
-                    updateMangoStatus("force_disconnect");
                     CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
                     CommonFunction.WriteMessage(messagTextBox, "망고트레이딩 웹소켓이 강제 종료되었습니다.");
                     CommonFunction.WriteMessage(messagTextBox, "인증키를 확인해 주세요.");
                     stopCondition();
+                    updateMangoStatus("force_disconnect");
                     return;
                 }
                 else if ("NOT_VALID".Equals(wsData.type))
                 {
-                    updateMangoStatus("invalid");
                     CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
                     CommonFunction.WriteMessage(messagTextBox, "망고트레이딩 인증키가 유효하지 않습니다.");
                     CommonFunction.WriteMessage(messagTextBox, "인증키를 확인해 주세요.");
                     CommonFunction.WriteMessage(messagTextBox, "접속을 종료합니다.");
 
                     stopCondition();
+                    updateMangoStatus("invalid");
                     return;
                 }
                 else if ("CONNECT_SUCCESS".Equals(wsData.type))

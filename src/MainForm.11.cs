@@ -694,6 +694,28 @@ namespace TelviDex
             setAllDisplay();
         }
 
+        // Mono raises no SortCompare and its own sort compares numbers through an integer difference; there a header click
+        // sorts the rows again through the grid's SortCompare handler, a second click on the same column reversing the order.
+        private void sortThroughHandler(DataGridView grid, DataGridViewSortCompareEventHandler sortCompare)
+        {
+            DataGridViewColumn sortedColumn = null;
+            int direction = 1;
+            grid.ColumnHeaderMouseClick += (sender, e) =>
+            {
+                DataGridViewColumn column = grid.Columns[e.ColumnIndex];
+                if (column.SortMode != DataGridViewColumnSortMode.Automatic) return;
+                direction = column == sortedColumn ? -direction : 1;
+                sortedColumn = column;
+                grid.Sort(System.Collections.Generic.Comparer<DataGridViewRow>.Create((row1, row2) =>
+                {
+                    var args = new DataGridViewSortCompareEventArgs(column, row1.Cells[column.Index].Value, row2.Cells[column.Index].Value, row1.Index, row2.Index);
+                    sortCompare(grid, args);
+                    return direction * (args.Handled ? args.SortResult : string.Compare(Convert.ToString(args.CellValue1), Convert.ToString(args.CellValue2)));
+                }));
+                column.HeaderCell.SortGlyphDirection = direction > 0 ? SortOrder.Ascending : SortOrder.Descending;
+            };
+        }
+
         private void stockDataGridView_SortCompare(object sender, DataGridViewSortCompareEventArgs e)
         {
             if (e.Column.Name.Equals("잔고_평가손익")

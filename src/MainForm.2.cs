@@ -210,6 +210,17 @@ namespace TelviDex
             // 자동매매리스트 DataGridView 초기화
             autoDataGridView.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
 
+            // Mono never raises SortCompare: there each grid's header click sorts through its handler.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                sortThroughHandler(stockDataGridView, stockDataGridView_SortCompare);
+                sortThroughHandler(outstandingDataGridView, outstandingDataGridView_SortCompare);
+                sortThroughHandler(dayDataGridView, dayDataGridView_SortCompare);
+                sortThroughHandler(conditionItemDataGridView, conditionItemDataGridView_SortCompare);
+                sortThroughHandler(conditionISellDataGridView, conditionISellDataGridView_SortCompare);
+                sortThroughHandler(autoDataGridView, autoDataGridView_SortCompare);
+            }
+
             isTrading = false;
 
             startButton.Enabled = true;

@@ -426,7 +426,7 @@ namespace TelviDex
                 this.outstandingDataGridView["미체결_미체결수량", i].Value = string.Format("{0:N0}", KV.I(row.oso_qty));
                 this.outstandingDataGridView["미체결_주문구분", i].Value = (row.io_tp_nm ?? "").Trim();
                 this.outstandingDataGridView["미체결_시간", i].Value = (row.tm ?? "").Trim();
-                this.outstandingDataGridView["미체결_현재가", i].Value = string.Format("{0:N0}", KV.I(row.cur_prc));
+                this.outstandingDataGridView["미체결_현재가", i].Value = string.Format("{0:N0}", ParseSignedAbs(row.cur_prc));
                 this.outstandingDataGridView["미체결_주문취소", i].Value = "주문취소";
             }
         }

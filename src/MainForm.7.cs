@@ -395,7 +395,7 @@ namespace TelviDex
                                 {
                                     매도수량 = 보유수량;
                                 }
-                                sellStock(종목코드, 현재가, 매도수량, "매도주문(조건식:" + conditionObject.조건식명 + ")");
+                                sellStock(종목코드, 현재가, 매도수량, "조건식:" + conditionObject.조건식명);
                             }
                         }
                     }

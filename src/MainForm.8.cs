@@ -212,10 +212,7 @@ namespace TelviDex
                                         if (수익률 < 스탑기준율)
                                         {
                                             int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도수량, 매도가격유형, "");
-                                            // This success path does not break, so take-profit and
-                                            // the rules after it can still fire on the same tick
-                                            // with the stale sellable quantity.
-                                            if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; stockDataGridView["잔고_구분", row].Value = "이익청산"; insertAutoDataGridView("매도주문(트레일링스탑)", 종목코드, 종목명, 자동매도수량, 가능수량); }
+                                            if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; stockDataGridView["잔고_구분", row].Value = "이익청산"; insertAutoDataGridView("매도주문(트레일링스탑)", 종목코드, 종목명, 자동매도수량, 가능수량); break; }
                                             else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "자동주문 매도주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); }
                                         }
                                         else if (수익률 > 목표수익율)
@@ -249,7 +246,7 @@ namespace TelviDex
                                     if (수익률 >= 이익수익율)
                                     {
                                         int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도수량, 매도가격유형, "");
-                                        if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; insertAutoDataGridView("매도주문(이익실현)", 종목코드, 종목명, 자동매도수량, 가능수량); }
+                                        if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; insertAutoDataGridView("매도주문(이익실현)", 종목코드, 종목명, 자동매도수량, 가능수량); break; }
                                         else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "자동주문 매도주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); }
                                     }
                                 }
@@ -261,7 +258,7 @@ namespace TelviDex
                                     if (수익률 >= 이익수익율)
                                     {
                                         int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도수량, 매도가격유형, "");
-                                        if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; insertAutoDataGridView("매도주문(분할매수이익실현)", 종목코드, 종목명, 자동매도수량, 가능수량); }
+                                        if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; insertAutoDataGridView("매도주문(분할매수이익실현)", 종목코드, 종목명, 자동매도수량, 가능수량); break; }
                                         else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "자동주문 매도주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); }
                                     }
                                 }

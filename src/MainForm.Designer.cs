@@ -1138,6 +1138,7 @@ namespace TelviDex
             this.buyTypeRadioButton1.Text = "1회 매수금액(원)";
             this.buyTypeRadioButton1.Checked = true;
             this.onceAmountNumericUpDown.Name = "onceAmountNumericUpDown";
+            this.toolTip1.SetToolTip(this.onceAmountNumericUpDown, "한 번의 매수주문에 쓰는 금액(원)");
             this.onceAmountNumericUpDown.Maximum = 1000000000;
             this.onceAmountNumericUpDown.Increment = 10000;
             this.onceAmountNumericUpDown.ThousandsSeparator = true;
@@ -1155,11 +1156,13 @@ namespace TelviDex
             this.label1.AutoSize = true;
             this.label1.Text = "최대 보유종목수";
             this.totalCountNumericUpDown.Name = "totalCountNumericUpDown";
+            this.toolTip1.SetToolTip(this.totalCountNumericUpDown, "보유종목이 이 수에 이르면 새 종목을 매수하지 않습니다");
             this.totalCountNumericUpDown.Maximum = 30;
             this.label2.Name = "label2";
             this.label2.AutoSize = true;
             this.label2.Text = "매수 주문방식";
             this.optionBuyComboBox.Name = "optionBuyComboBox";
+            this.toolTip1.SetToolTip(this.optionBuyComboBox, "매수주문을 지정가(00) 또는 시장가(03)로 냅니다");
             this.optionBuyComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.optionBuyComboBox.Items.AddRange(new object[] { "00:지정가", "03:시장가" });
             this.optionBuyComboBox.SelectedIndex = 0;
@@ -1167,6 +1170,7 @@ namespace TelviDex
             this.buyHogaLabel.AutoSize = true;
             this.buyHogaLabel.Text = "매수 호가(틱)";
             this.buyHogaNumericUpDown.Name = "buyHogaNumericUpDown";
+            this.toolTip1.SetToolTip(this.buyHogaNumericUpDown, "지정가 매수가격을 현재가에서 이 틱 수만큼 옮깁니다");
             this.buyHogaNumericUpDown.Minimum = -100;
             this.buyTimeCheckBox.Name = "buyTimeCheckBox";
             this.buyTimeCheckBox.AutoSize = true;
@@ -1182,6 +1186,7 @@ namespace TelviDex
             this.buyCancelCheckBox.AutoSize = true;
             this.buyCancelCheckBox.Text = "미체결 매수취소(초)";
             this.buyWaitSecondNumericUpDown.Name = "buyWaitSecondNumericUpDown";
+            this.toolTip1.SetToolTip(this.buyWaitSecondNumericUpDown, "지정가 매수주문이 이 시간(초) 안에 체결되지 않으면 취소합니다");
             this.buyWaitSecondNumericUpDown.Maximum = 3600;
             this.buyCancelDirectCheckBox.Name = "buyCancelDirectCheckBox";
             this.buyCancelDirectCheckBox.AutoSize = true;
@@ -1213,6 +1218,7 @@ namespace TelviDex
             this.label12.AutoSize = true;
             this.label12.Text = "매도 주문방식";
             this.optionSellComboBox.Name = "optionSellComboBox";
+            this.toolTip1.SetToolTip(this.optionSellComboBox, "매도주문을 지정가(00) 또는 시장가(03)로 냅니다");
             this.optionSellComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.optionSellComboBox.Items.AddRange(new object[] { "00:지정가", "03:시장가" });
             this.optionSellComboBox.SelectedIndex = 0;
@@ -1220,11 +1226,13 @@ namespace TelviDex
             this.sellHogaLabel.AutoSize = true;
             this.sellHogaLabel.Text = "매도 호가(틱)";
             this.sellHogaNumericUpDown.Name = "sellHogaNumericUpDown";
+            this.toolTip1.SetToolTip(this.sellHogaNumericUpDown, "지정가 매도가격을 현재가에서 이 틱 수만큼 옮깁니다");
             this.sellHogaNumericUpDown.Minimum = -100;
             this.sellCancelCheckBox.Name = "sellCancelCheckBox";
             this.sellCancelCheckBox.AutoSize = true;
             this.sellCancelCheckBox.Text = "미체결 매도취소(초)";
             this.sellWaitSecondNumericUpDown.Name = "sellWaitSecondNumericUpDown";
+            this.toolTip1.SetToolTip(this.sellWaitSecondNumericUpDown, "지정가 매도주문이 이 시간(초) 안에 체결되지 않으면 취소합니다");
             this.sellWaitSecondNumericUpDown.Maximum = 3600;
             this.sellCancelDirectCheckBox.Name = "sellCancelDirectCheckBox";
             this.sellCancelDirectCheckBox.AutoSize = true;
@@ -1258,6 +1266,7 @@ namespace TelviDex
             this.takeProfitCheckBox.AutoSize = true;
             this.takeProfitCheckBox.Text = "이익실현 수익률(%)";
             this.takeProfitNumericUpDown.Name = "takeProfitNumericUpDown";
+            this.toolTip1.SetToolTip(this.takeProfitNumericUpDown, "수익률이 이 값(%) 이상이면 전량 매도합니다");
             this.takeProfitNumericUpDown.Minimum = -100;
             this.takeProfitNumericUpDown.Maximum = 1000;
             this.takeProfitNumericUpDown.DecimalPlaces = 2;
@@ -1269,6 +1278,7 @@ namespace TelviDex
             this.tralLabel1.AutoSize = true;
             this.tralLabel1.Text = "시작 수익률(%)";
             this.startProfitNumericUpDown.Name = "startProfitNumericUpDown";
+            this.toolTip1.SetToolTip(this.startProfitNumericUpDown, "수익률이 이 값(%)에 이르면 트레일링 스탑을 시작합니다");
             this.startProfitNumericUpDown.Minimum = -100;
             this.startProfitNumericUpDown.Maximum = 1000;
             this.startProfitNumericUpDown.DecimalPlaces = 2;
@@ -1277,6 +1287,7 @@ namespace TelviDex
             this.tralLabel2.AutoSize = true;
             this.tralLabel2.Text = "고점 대비(%)";
             this.stopProfitNumericUpDown.Name = "stopProfitNumericUpDown";
+            this.toolTip1.SetToolTip(this.stopProfitNumericUpDown, "최고 수익률에 이 값(%)을 더한 스탑 아래로 내려가면 매도합니다");
             this.stopProfitNumericUpDown.Minimum = -100;
             this.stopProfitNumericUpDown.Maximum = 1000;
             this.stopProfitNumericUpDown.DecimalPlaces = 2;
@@ -1304,6 +1315,7 @@ namespace TelviDex
             this.stopLossCheckBox.AutoSize = true;
             this.stopLossCheckBox.Text = "손절 손실률(%)";
             this.stopLossNumericUpDown.Name = "stopLossNumericUpDown";
+            this.toolTip1.SetToolTip(this.stopLossNumericUpDown, "수익률이 이 값(%) 이하이면 전량 매도합니다");
             this.stopLossNumericUpDown.Minimum = -100;
             this.stopLossNumericUpDown.Maximum = 1000;
             this.stopLossNumericUpDown.DecimalPlaces = 2;

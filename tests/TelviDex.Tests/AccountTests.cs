@@ -48,6 +48,11 @@ namespace TelviDex.Tests
                 Assert.Equal(new[] { "000660|SK하이닉스|2|180,000|182,000|4,000" },
                     Rows(main, "dayDataGridView", "당일_종목코드", "당일_종목명", "당일_체결량", "당일_매입단가", "당일_체결가", "당일_당일매도손익"));
                 Assert.Equal("4,000", main.Get<Label>("amountLabel6").Text);
+
+                // Under its previous close the broker signs the price; the unfilled order shows it without the sign.
+                Stub.Control("price?code=005930&price=69000");
+                main.Click("requestButton");
+                Ui.WaitFor(() => Rows(main, "outstandingDataGridView", "미체결_현재가").SequenceEqual(new[] { "69,000" }), "the unsigned price");
             }
         }
 

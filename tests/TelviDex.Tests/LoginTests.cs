@@ -48,6 +48,7 @@ namespace TelviDex.Tests
                 main.Click("loginButton");
                 Ui.WaitFor(() => main.Log.Contains("인증키가 유효하지 않습니다"), "the signal server's refusal");
                 Assert.False(Common.isLogin);
+                Assert.Equal("망고 인증실패", main.Get<ToolStripStatusLabel>("mangoStatusLabel").Text);
             }
         }
     }

@@ -30,23 +30,26 @@ namespace TelviDex.Tests
             }
         }
 
-        // J8: take profit sells at or above its rate, stop loss at or below its rate, not short of them.
+        // J8: take profit sells at or above its rate, stop loss at or below its rate, not short of them;
+        // a tick past the running trailing stop and the stop loss at once sells once.
         [Fact]
         public void TakeProfitAndStopLossSellOnlyPastTheirRates()
         {
             using (var main = LoggedIn())
             {
-                Check(main, "autoSellAllCheckBox", "takeProfitCheckBox", "stopLossCheckBox");
+                Check(main, "autoSellAllCheckBox", "takeProfitCheckBox", "stopLossCheckBox", "sellTypeCheckBox2");
                 Set(main, "takeProfitNumericUpDown", 5);
                 Set(main, "stopLossNumericUpDown", -3);
+                Set(main, "startProfitNumericUpDown", 3);
+                Set(main, "stopProfitNumericUpDown", -1);
                 Hold(main, "005930");
                 Hold(main, "000660");
                 Start(main);
 
-                Tick(main, "005930", 105200);   // 4.98
                 Tick(main, "005930", 97300);    // -2.92
+                Tick(main, "005930", 105200);   // 4.98: trailing started, stop 3.98
                 NoOrder(0);
-                Tick(main, "005930", 97100);    // -3.12
+                Tick(main, "005930", 97100);    // -3.12: under both
                 AssertOrder(Order(0), "sell", "005930", 10);
                 Tick(main, "000660", 105300);   // 5.08
                 AssertOrder(Order(1), "sell", "000660", 10);
@@ -159,8 +162,11 @@ namespace TelviDex.Tests
                 Reloaded(main, "005930", 13, "잔고_분할매수횟수", "1");   // average 99,285
                 Tick(main, "005930", 100300);   // 0.80
                 NoOrder(1);
+                Check(main, "takeProfitCheckBox");   // at the same rate: one sell
+                Set(main, "takeProfitNumericUpDown", 1);
                 Tick(main, "005930", 100600);   // 1.10
                 AssertOrder(Order(1), "sell", "005930", 13);
+                Ui.Run(() => main.Get<CheckBox>("takeProfitCheckBox").Checked = false);
 
                 Tick(main, "000660", 103100);   // 2.88
                 NoOrder(2);
@@ -219,6 +225,8 @@ namespace TelviDex.Tests
 
                 Stub.Control("condition?seq=3&code=005930&in=true");
                 AssertOrder(Order(0), "sell", "005930", 3);
+                Ui.WaitFor(() => main.Get<DataGridView>("autoDataGridView").Rows.Cast<DataGridViewRow>().Any(r => r.Cells["자동_구분"].Value?.ToString() == "매도주문(조건식:눌림목)"),
+                    "the sell in the 자동매매 list");
                 Stub.Control("condition?seq=3&code=005930&in=false");
                 NoOrder(1);
             }
@@ -280,13 +288,14 @@ namespace TelviDex.Tests
         }
 
 
-        /// <summary>The order with this index at the broker, once it has come, and no other after it.</summary>
+        /// <summary>The order with this index at the broker, once it has come, and no other after it, taken or refused.</summary>
         private static JToken Order(int index)
         {
             Ui.Until(() => Stub.Orders().Count > index, "order " + index);
             Thread.Sleep(300);
             var orders = Stub.Orders();
             Assert.Equal(index + 1, orders.Count);
+            Assert.Equal(index + 1, Stub.State()["events"].Count(e => ((string)e).Contains("kt10000 ->") || ((string)e).Contains("kt10001 ->")));
             return orders[index];
         }
 

@@ -8,9 +8,8 @@ namespace TelviDex.Tests
     public class SortingTests
     {
         // J15: a header click on a numeric column of each grid orders the rows by number, not by text:
-        // "-500", "9,000", "10,000", "100,000" (text would give "-500", "10,000", "100,000", "9,000"); a second click reverses it.
-        // Under Mono the order comes from DataGridView's own sort (it parses the cells); Mono raises no SortCompare,
-        // so the form's SortCompare handlers take part only under .NET.
+        // "-500", "0.25", "0.5", "9,000", "10,000", "100,000" (text would put "9,000" last); a second click reverses it.
+        // Mono raises no SortCompare and its own sort leaves values less than 1 apart as they were: the form's handlers sort there too.
         [Fact]
         public void NumericColumnsOfEveryGridSortAsNumbers()
         {
@@ -31,12 +30,12 @@ namespace TelviDex.Tests
                     Ui.Run(() =>
                     {
                         // Each row holds one value in every cell, written as the program writes numbers (N0).
-                        foreach (string value in new[] { "10,000", "9,000", "100,000", "-500" })
+                        foreach (string value in new[] { "10,000", "0.5", "9,000", "100,000", "0.25", "-500" })
                             grid.Rows[grid.Rows.Add()].Cells.Cast<DataGridViewCell>().ToList().ForEach(c => c.Value = value);
                         foreach (string column in columns)
                         {
                             ClickHeader(grid, column);
-                            Assert.Equal("-500 9,000 10,000 100,000 " + column, string.Join(" ", Enumerable.Range(0, grid.RowCount).Select(i => grid[column, i].Value)) + " " + column);
+                            Assert.Equal("-500 0.25 0.5 9,000 10,000 100,000 " + column, string.Join(" ", Enumerable.Range(0, grid.RowCount).Select(i => grid[column, i].Value)) + " " + column);
                             ClickHeader(grid, column);
                             Assert.Equal("100,000 " + column, grid[column, 0].Value + " " + column);
                         }
@@ -51,7 +50,7 @@ namespace TelviDex.Tests
                 new DataGridViewCellMouseEventArgs(grid.Columns[column].Index, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0))
             });
 
-        // J15: the tool-tip box switches the form's tool tips on and off.
+        // J15: the basic order settings have tool tips, and the tool-tip box switches them on and off.
         [Fact]
         public void ToolTipBoxSwitchesTheToolTips()
         {
@@ -59,6 +58,10 @@ namespace TelviDex.Tests
             {
                 Ui.Run(() =>
                 {
+                    foreach (string control in new[] { "onceAmountNumericUpDown", "totalCountNumericUpDown", "optionBuyComboBox", "optionSellComboBox",
+                        "buyHogaNumericUpDown", "sellHogaNumericUpDown", "takeProfitNumericUpDown", "stopLossNumericUpDown", "startProfitNumericUpDown",
+                        "stopProfitNumericUpDown", "buyWaitSecondNumericUpDown", "sellWaitSecondNumericUpDown" })
+                        Assert.NotEmpty(main.Get<ToolTip>("toolTip1").GetToolTip(main.Get<Control>(control)));
                     var box = main.Get<CheckBox>("toolTipShowCheckBox");
                     foreach (bool on in new[] { !box.Checked, box.Checked })
                     {

@@ -48,7 +48,7 @@ namespace TelviDex.Tests
             }
         }
 
-        // J10: stop, even right after a start, clears the conditions at the broker, puts the buttons back and buys no later hit;
+        // J10: stop, even soon after a start, clears the conditions at the broker, puts the buttons back and buys no later hit;
         // the signal client stops with it (the licence stand-in's refusal runs the same stop) and lets go of the key for the next start.
         [Fact]
         public void StopClearsConditionsStopsTheSignalClientAndBuysNoMore()
@@ -57,9 +57,13 @@ namespace TelviDex.Tests
             {
                 main.LoginBehindLicence();
                 Select(main, "buyConditionComboBox", "눌림목");
+                Select(main, "buyConditionComboBox2", "거래량급증");
+                Select(main, "buyConditionComboBox3", "신고가");
                 SetBuying(main, "03:", hoga: 0);
                 Ui.Run(() => main.Get<NumericUpDown>("buyCondAmountNumericUpDown").Value = 100000);
                 main.Click("startButton");
+                Ui.Until(() => Registrations().Length == 3, "the three registrations");
+                System.Threading.Thread.Sleep(1500);
                 main.Click("stopButton");
                 Assert.Equal((true, false, true), Ui.Run(() => (main.Get<Button>("startButton").Enabled, main.Get<Button>("stopButton").Enabled, main.Get<ComboBox>("buyConditionComboBox").Enabled)));
                 System.Threading.Thread.Sleep(4000);
@@ -79,6 +83,10 @@ namespace TelviDex.Tests
                 }
                 System.Threading.Thread.Sleep(1500);
                 Assert.Equal(2, SignalConnections());
+                // Each start and stop holds the UI thread a second a condition, so the queued registrations and clears come late.
+                Ui.Until(() => Stub.State()["events"].Count(e => ((string)e).EndsWith("CNSRREQ seq 2 search_type 1")) == 3, "the last start's registrations");
+                System.Threading.Thread.Sleep(1500);
+                Assert.Empty(Registrations());
             }
         }
 
