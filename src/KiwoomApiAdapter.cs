@@ -338,7 +338,7 @@ namespace TelviDex
         public KiwoomRestService Rest => _rest;
 
         /// <summary>
-        /// 매수/매도/취소(3)/정정(4) 주문 — 비동기로 처리
+        /// 매수/매도/매수취소(3)/매도취소(4) 주문 — 비동기로 처리
         /// UI 스레드를 블로킹하지 않기 위해 즉시 반환하고 백그라운드에서 처리한다.
         /// 결과는 OnReceiveMsg 이벤트로 전달된다.
         /// </summary>

@@ -289,8 +289,8 @@ namespace TelviDex
         /// <summary>당일 실현손익 조회 (ka10077, TR: /api/dostk/acnt)</summary>
         public async Task<DailyPnlResponse> GetTodayRealizedProfit(string accNo)
         {
-            // The accNo argument is sent in the stk_cd field of the request.
-            var body = new JObject { ["stk_cd"] = accNo };
+            // The account comes with the token; an empty stk_cd asks for every item of the day.
+            var body = new JObject { ["stk_cd"] = "" };
             var req = BuildRequest(HttpMethod.Post, "/api/dostk/acnt", apiId: "ka10077", body: body);
             try
             {

@@ -397,6 +397,7 @@ namespace TelviDex
             updateForm = new UpdateForm();
             updateForm.StartPosition = FormStartPosition.CenterParent;
             updateForm.ShowDialog();
+            updateForm.Dispose();
         }
 
         // 매뉴얼 버튼 클릭 이벤트 처리 함수
@@ -804,10 +805,14 @@ namespace TelviDex
                 Console.WriteLine(e.Message.ToString());
             }
 
-            // 조건식 전송 후 매매 상태 On 전환
-            isTrading = true;
-            // 자동매매 시작 시 소켓 자동 재접속 활성화
-            Common.openApi.AutoReconnectEnabled = true;
+            // 조건식 전송 후 매매 상태 On 전환, unless a refused request has already stopped trading
+            // (stop button off).
+            if (stopButton.Enabled)
+            {
+                isTrading = true;
+                // 자동매매 시작 시 소켓 자동 재접속 활성화
+                Common.openApi.AutoReconnectEnabled = true;
+            }
         }
 
         // 조건식명으로 조건식 번호를 찾아 SendCondition 요청

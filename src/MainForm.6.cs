@@ -157,7 +157,7 @@ namespace TelviDex
                             string 종목명   = item["302"]?.ToString() ?? "";
                             // Missing or empty price, change and volume fields are treated as "0"
                             // before parsing.
-                            long 현재가 = long.Parse(string.IsNullOrEmpty(item["10"]?.ToString()) ? "0" : item["10"].ToString());
+                            long 현재가 = Math.Abs(long.Parse(string.IsNullOrEmpty(item["10"]?.ToString()) ? "0" : item["10"].ToString()));
                             string 등락률  = item["12"]?.ToString() ?? "0";
                             int 전일대비 = int.Parse(string.IsNullOrEmpty(item["11"]?.ToString()) ? "0" : item["11"].ToString());
                             int 거래량  = int.Parse(string.IsNullOrEmpty(item["13"]?.ToString()) ? "0" : item["13"].ToString());

@@ -14,9 +14,10 @@ namespace TelviDex
     {
         private void ProcessRealConditionUi(WsRealConditionData data, ConditonObject conditionObject, string strConditionName, string 종목코드, string 종목명, int 현재가, string 등락률, int 전일대비, int 거래량)
         {
-            // Every signal, entry or exit, is first added to the condition's item list. Exits are
-            // then removed again further below.
-            conditionObject.itemObjetList.Add(new ItemObject(종목코드, 종목명, 현재가, 등락률, 전일대비, 거래량));
+            // Every signal first drops the code from the condition's item list, and an entry adds it
+            // back, so the list holds each code in the condition once.
+            conditionObject.itemObjetList.RemoveAll(o => o.종목코드 == 종목코드);
+            if ("I".Equals(data.EntType)) conditionObject.itemObjetList.Add(new ItemObject(종목코드, 종목명, 현재가, 등락률, 전일대비, 거래량));
 
             string 구분 = "";
             if ("I".Equals(data.EntType))

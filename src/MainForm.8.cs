@@ -44,7 +44,7 @@ namespace TelviDex
                         // Valuation is quantity times price minus the tax and fee sums already
                         // stored on the row; e.g. 10 shares at 5,000 with tax 115 and fees 15
                         // gives 49,870.
-                        long 평가금액 = (보유수량 * 현재가) - 세금 - 수수료합;
+                        long 평가금액 = ((long)보유수량 * 현재가) - 세금 - 수수료합;
                         long 평가손익 = 평가금액 - 매입금액;
                         // Yield is measured against the per-share purchase price, so a zero 매입가
                         // gives an infinite or NaN yield that then passes into every rule below.
@@ -356,20 +356,21 @@ namespace TelviDex
                                     {
                                         double 기준율 = 수익률;
                                         // Loss stages mirror the profit stages with <= thresholds
-                                        // and a stage count that must equal N-1.
+                                        // and a stage count that must equal N-1; amount mode also
+                                        // divides the set amount by the price.
                                         if (기준율 <= 분할기준율1 || 기준율 <= 분할기준율2 || 기준율 <= 분할기준율3 || 기준율 <= 분할기준율4 || 기준율 <= 분할기준율5)
                                         {
                                             int 분할매도수량 = 0;
                                             if (divideLossCheckBox1.Checked && 기준율 <= 분할기준율1 && 분할횟수손실 == 0)
-                                            { if (divideLossRadioButton1.Checked) 분할매도수량 = (int)(보유수량 * ((int)divideLossCountNumericUpDown1.Value * 0.01)); else 분할매도수량 = (int)(divideLossAmountNumericUpDown1.Value); 분할횟수손실 = 1; }
+                                            { if (divideLossRadioButton1.Checked) 분할매도수량 = (int)(보유수량 * ((int)divideLossCountNumericUpDown1.Value * 0.01)); else 분할매도수량 = (int)(divideLossAmountNumericUpDown1.Value / 현재가); 분할횟수손실 = 1; }
                                             else if (divideLossCheckBox2.Checked && 기준율 <= 분할기준율2 && 분할횟수손실 == 1)
-                                            { if (divideLossRadioButton1.Checked) 분할매도수량 = (int)(보유수량 * ((int)divideLossCountNumericUpDown2.Value * 0.01)); else 분할매도수량 = (int)(divideLossAmountNumericUpDown2.Value); 분할횟수손실 = 2; }
+                                            { if (divideLossRadioButton1.Checked) 분할매도수량 = (int)(보유수량 * ((int)divideLossCountNumericUpDown2.Value * 0.01)); else 분할매도수량 = (int)(divideLossAmountNumericUpDown2.Value / 현재가); 분할횟수손실 = 2; }
                                             else if (divideLossCheckBox3.Checked && 기준율 <= 분할기준율3 && 분할횟수손실 == 2)
-                                            { if (divideLossRadioButton1.Checked) 분할매도수량 = (int)(보유수량 * ((int)divideLossCountNumericUpDown3.Value * 0.01)); else 분할매도수량 = (int)(divideLossAmountNumericUpDown3.Value); 분할횟수손실 = 3; }
+                                            { if (divideLossRadioButton1.Checked) 분할매도수량 = (int)(보유수량 * ((int)divideLossCountNumericUpDown3.Value * 0.01)); else 분할매도수량 = (int)(divideLossAmountNumericUpDown3.Value / 현재가); 분할횟수손실 = 3; }
                                             else if (divideLossCheckBox4.Checked && 기준율 <= 분할기준율4 && 분할횟수손실 == 3)
-                                            { if (divideLossRadioButton1.Checked) 분할매도수량 = (int)(보유수량 * ((int)divideLossCountNumericUpDown4.Value * 0.01)); else 분할매도수량 = (int)(divideLossAmountNumericUpDown4.Value); 분할횟수손실 = 4; }
+                                            { if (divideLossRadioButton1.Checked) 분할매도수량 = (int)(보유수량 * ((int)divideLossCountNumericUpDown4.Value * 0.01)); else 분할매도수량 = (int)(divideLossAmountNumericUpDown4.Value / 현재가); 분할횟수손실 = 4; }
                                             else if (divideLossCheckBox5.Checked && 기준율 <= 분할기준율5 && 분할횟수손실 == 4)
-                                            { if (divideLossRadioButton1.Checked) 분할매도수량 = (int)(보유수량 * ((int)divideLossCountNumericUpDown5.Value * 0.01)); else 분할매도수량 = (int)(divideLossAmountNumericUpDown5.Value); 분할횟수손실 = 5; }
+                                            { if (divideLossRadioButton1.Checked) 분할매도수량 = (int)(보유수량 * ((int)divideLossCountNumericUpDown5.Value * 0.01)); else 분할매도수량 = (int)(divideLossAmountNumericUpDown5.Value / 현재가); 분할횟수손실 = 5; }
 
                                             bool 분할매도대기아님 = true;
                                             // Loss stages are deduplicated through

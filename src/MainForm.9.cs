@@ -413,9 +413,9 @@ namespace TelviDex
                     cnt++;
                     if (ret == 0)
                     {
-                        // On success the sellable column is set to 0 even for a partial percentage
-                        // sale, so the remainder is not shown as sellable.
-                        stockDataGridView["잔고_가능수량", i].Value = "0";
+                        // On success the sellable column keeps what a partial percentage sale
+                        // leaves.
+                        stockDataGridView["잔고_가능수량", i].Value = string.Format("{0:N0}", ToInt(stockDataGridView["잔고_가능수량", i].Value) - nQty);
                         insertAutoDataGridView("매도주문(" + sellType + ")", stockCode, stockName, nPrice, nQty);
                     }
                     else

@@ -1615,13 +1615,13 @@ namespace TelviDex
             this.divideLossRadioButton1.Checked = true;
             this.divideLossRadioButton2.Name = "divideLossRadioButton2";
             this.divideLossRadioButton2.AutoSize = true;
-            this.divideLossRadioButton2.Text = "수량(주)";
+            this.divideLossRadioButton2.Text = "금액(원)";
             this.divideLossLabel1.Name = "divideLossLabel1";
             this.divideLossLabel1.AutoSize = true;
             this.divideLossLabel1.Text = "손실률(%)";
             this.divideLossLabel2.Name = "divideLossLabel2";
             this.divideLossLabel2.AutoSize = true;
-            this.divideLossLabel2.Text = "매도 비율(%) / 매도 수량(주)";
+            this.divideLossLabel2.Text = "매도 비율(%) / 매도 금액(원)";
             this.divideLossCheckBox1.Name = "divideLossCheckBox1";
             this.divideLossCheckBox1.AutoSize = true;
             this.divideLossCheckBox1.Text = "1차";
@@ -1632,7 +1632,8 @@ namespace TelviDex
             this.divideLossRateNumericUpDown1.Increment = 0.1M;
             this.divideLossCountNumericUpDown1.Name = "divideLossCountNumericUpDown1";
             this.divideLossAmountNumericUpDown1.Name = "divideLossAmountNumericUpDown1";
-            this.divideLossAmountNumericUpDown1.Maximum = 1000000;
+            this.divideLossAmountNumericUpDown1.Maximum = 1000000000;
+            this.divideLossAmountNumericUpDown1.Increment = 10000;
             this.divideLossAmountNumericUpDown1.ThousandsSeparator = true;
             this.divideLossCheckBox2.Name = "divideLossCheckBox2";
             this.divideLossCheckBox2.AutoSize = true;
@@ -1644,7 +1645,8 @@ namespace TelviDex
             this.divideLossRateNumericUpDown2.Increment = 0.1M;
             this.divideLossCountNumericUpDown2.Name = "divideLossCountNumericUpDown2";
             this.divideLossAmountNumericUpDown2.Name = "divideLossAmountNumericUpDown2";
-            this.divideLossAmountNumericUpDown2.Maximum = 1000000;
+            this.divideLossAmountNumericUpDown2.Maximum = 1000000000;
+            this.divideLossAmountNumericUpDown2.Increment = 10000;
             this.divideLossAmountNumericUpDown2.ThousandsSeparator = true;
             this.divideLossCheckBox3.Name = "divideLossCheckBox3";
             this.divideLossCheckBox3.AutoSize = true;
@@ -1656,7 +1658,8 @@ namespace TelviDex
             this.divideLossRateNumericUpDown3.Increment = 0.1M;
             this.divideLossCountNumericUpDown3.Name = "divideLossCountNumericUpDown3";
             this.divideLossAmountNumericUpDown3.Name = "divideLossAmountNumericUpDown3";
-            this.divideLossAmountNumericUpDown3.Maximum = 1000000;
+            this.divideLossAmountNumericUpDown3.Maximum = 1000000000;
+            this.divideLossAmountNumericUpDown3.Increment = 10000;
             this.divideLossAmountNumericUpDown3.ThousandsSeparator = true;
             this.divideLossCheckBox4.Name = "divideLossCheckBox4";
             this.divideLossCheckBox4.AutoSize = true;
@@ -1668,7 +1671,8 @@ namespace TelviDex
             this.divideLossRateNumericUpDown4.Increment = 0.1M;
             this.divideLossCountNumericUpDown4.Name = "divideLossCountNumericUpDown4";
             this.divideLossAmountNumericUpDown4.Name = "divideLossAmountNumericUpDown4";
-            this.divideLossAmountNumericUpDown4.Maximum = 1000000;
+            this.divideLossAmountNumericUpDown4.Maximum = 1000000000;
+            this.divideLossAmountNumericUpDown4.Increment = 10000;
             this.divideLossAmountNumericUpDown4.ThousandsSeparator = true;
             this.divideLossCheckBox5.Name = "divideLossCheckBox5";
             this.divideLossCheckBox5.AutoSize = true;
@@ -1680,7 +1684,8 @@ namespace TelviDex
             this.divideLossRateNumericUpDown5.Increment = 0.1M;
             this.divideLossCountNumericUpDown5.Name = "divideLossCountNumericUpDown5";
             this.divideLossAmountNumericUpDown5.Name = "divideLossAmountNumericUpDown5";
-            this.divideLossAmountNumericUpDown5.Maximum = 1000000;
+            this.divideLossAmountNumericUpDown5.Maximum = 1000000000;
+            this.divideLossAmountNumericUpDown5.Increment = 10000;
             this.divideLossAmountNumericUpDown5.ThousandsSeparator = true;
             this.groupBox8.Name = "groupBox8";
             this.groupBox8.AutoSize = true;

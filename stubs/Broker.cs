@@ -340,15 +340,16 @@ sealed class Broker
         }
     }
 
-    /// <summary>ka10077. The client posts its account number as stk_cd; a known stock code filters
-    /// the detail rows to that code, anything else gives all of them.</summary>
+    /// <summary>ka10077. A known stock code as stk_cd filters the detail rows to that code, an empty one
+    /// gives all of them, anything else is refused.</summary>
     public JsonObject Ka10077(JsonObject b)
     {
         lock (Gate)
         {
             string code = Code(S(b["stk_cd"]));
+            if (code.Length > 0 && !Stocks.ContainsKey(code)) return Err("E-CODE", "종목코드가 올바르지 않습니다: " + code);
             var rows = new JsonArray();
-            foreach (var p in Realised.Values.Where(p => !Stocks.ContainsKey(code) || p.Code == code))
+            foreach (var p in Realised.Values.Where(p => code.Length == 0 || p.Code == code))
                 rows.Add(new JsonObject
                 {
                     ["stk_nm"] = p.Name, ["cntr_qty"] = p.Qty.ToString(), ["buy_uv"] = (p.BuyAmt / p.Qty).ToString(),

@@ -96,7 +96,8 @@ namespace TelviDex.Tests
         }
 
         // J8: split sells take their share of the holding stage by stage, the reset sells the rest when
-        // the yield falls back under its rate, and the split loss sell takes its share at its loss rate.
+        // the yield falls back under its rate, and the split loss sell takes its share, or its amount's
+        // worth, at its loss rate.
         [Fact]
         public void SplitSellsGoStageByStage()
         {
@@ -113,6 +114,7 @@ namespace TelviDex.Tests
                 Set(main, "divideLossCountNumericUpDown1", 30);
                 Hold(main, "005930");
                 Hold(main, "000660");
+                Hold(main, "035420");
                 Start(main);
 
                 Tick(main, "005930", 102100);   // 1.88
@@ -134,6 +136,11 @@ namespace TelviDex.Tests
                 NoOrder(3);
                 Tick(main, "000660", 98100);    // -2.12: 30 % of 10
                 AssertOrder(Order(3), "sell", "000660", 3);
+
+                Ui.Run(() => main.Get<RadioButton>("divideLossRadioButton2").Checked = true);
+                Set(main, "divideLossAmountNumericUpDown1", 300000);
+                Tick(main, "035420", 98100);    // -2.12: 300,000 / 98,100
+                AssertOrder(Order(4), "sell", "035420", 3);
             }
         }
 

@@ -133,6 +133,11 @@ namespace TelviDex.Tests
                 Ui.WaitFor(() => Column(main, "outstandingDataGridView", "미체결_종목코드").Contains("035720"), "the unfilled order");
                 HitAndWaitForSkip(main, "035720", "미체결 주문이 있는 종목입니다.");
                 Assert.Single(Stub.Orders());
+
+                // The condition keeps each code in it once, and none that has left it.
+                Stub.Control("condition?seq=3&code=005930&in=false");
+                Ui.WaitFor(() => string.Join(",", Common.conditionObjectList.Find(o => o.조건식명 == "눌림목").itemObjetList.Select(i => i.종목코드)) == "035720",
+                    "035720 alone in 눌림목's item list");
             }
         }
 
