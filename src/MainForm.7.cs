@@ -15,7 +15,7 @@ namespace TelviDex
         private void ProcessRealConditionUi(WsRealConditionData data, ConditonObject conditionObject, string strConditionName, string 종목코드, string 종목명, int 현재가, string 등락률, int 전일대비, int 거래량)
         {
             // Every signal first drops the code from the condition's item list, and an entry adds it
-            // back, so the list holds each code in the condition once.
+            // back, so the list holds each code in the condition once and none that has left it.
             conditionObject.itemObjetList.RemoveAll(o => o.종목코드 == 종목코드);
             if ("I".Equals(data.EntType)) conditionObject.itemObjetList.Add(new ItemObject(종목코드, 종목명, 현재가, 등락률, 전일대비, 거래량));
 
@@ -313,14 +313,6 @@ namespace TelviDex
                 else if (data.EntType.Equals("D"))
                 {
                     CommonFunction.WriteMessage(messagTextBox, "[조건식 종목이탈][" + strConditionName + "][" + 종목코드 + "][" + 종목명 + "]");
-                    if (conditionObject != null)
-                    {
-                        ItemObject itemObject = conditionObject.itemObjetList.Find(o => o.종목코드 == 종목코드);
-                        if (itemObject != null)
-                        {
-                            conditionObject.itemObjetList.Remove(itemObject);
-                        }
-                    }
                     for (int dr = 0; dr < conditionItemDataGridView.RowCount; dr++)
                     {
                         if (종목코드.Equals(conditionItemDataGridView["조건종목_종목코드", dr].Value.ToString()))
