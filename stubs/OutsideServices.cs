@@ -2,7 +2,7 @@
 // TradingView signal WebSocket (wss://signals.example?token=...) and Telegram's Bot API
 // (https://api.telegram.org/bot<token>/sendMessage).
 // The licence server refuses every key, always; the signal server, which checks the same key,
-// answers every connection with NOT_VALID and closes. There is no key that passes.
+// answers every connection with NOT_VALID and leaves the closing to the client. There is no key that passes.
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -94,11 +94,11 @@ static class OutsideServices
             try
             {
                 using var cts = CancellationTokenSource.CreateLinkedTokenSource(stopping);
-                cts.CancelAfter(3000);
+                cts.CancelAfter(30000);
                 await ws.SendAsync(Encoding.UTF8.GetBytes(msg), WebSocketMessageType.Text, true, cts.Token);
+                var buf = new byte[1024];                 // the client, told, ends the connection itself
+                while ((await ws.ReceiveAsync(buf, cts.Token)).MessageType != WebSocketMessageType.Close) { }
                 await ws.CloseOutputAsync(WebSocketCloseStatus.PolicyViolation, "NOT_VALID", cts.Token);
-                var buf = new byte[1024];                 // wait briefly for the client's close
-                while (ws.State == WebSocketState.CloseSent && (await ws.ReceiveAsync(buf, cts.Token)).MessageType != WebSocketMessageType.Close) { }
             }
             catch { }
         });

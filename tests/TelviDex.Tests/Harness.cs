@@ -204,7 +204,7 @@ namespace TelviDex.Tests
         public void LoginBehindLicence()
         {
             EnterKeys();
-            Ui.Run(() => Form.Ws_OnMessageTradingView("{\"type\":\"CONNECT_SUCCESS\"}"));
+            Ui.Post(() => Form.Ws_OnMessageTradingView("{\"type\":\"CONNECT_SUCCESS\"}"));
             Ui.WaitFor(() => Get<Label>("accountLabel").Text == "5012345678", "the account number");
             Ui.WaitFor(() => Get<ComboBox>("buyConditionComboBox").Items.Count > 1, "the condition list");
             Ui.Run(() =>

@@ -27,7 +27,7 @@ namespace TelviDex.Tests
             using (var main = new Main())
             {
                 main.EnterKeys(secretKey: "WRONG-SECRET");
-                Ui.Run(() => main.Form.Ws_OnMessageTradingView("{\"type\":\"CONNECT_SUCCESS\"}"));
+                Ui.Post(() => main.Form.Ws_OnMessageTradingView("{\"type\":\"CONNECT_SUCCESS\"}"));
                 string box = Ui.WaitForMessageBox("[");
                 Assert.Matches(@"\[[1-9]\d*\] \S", box);
                 Assert.Equal("", main.Get<Label>("accountLabel").Text);

@@ -56,8 +56,9 @@ namespace TelviDex.Tests
                 SeedThreeHoldings();
                 main.LoginBehindLicence();
                 QueryAccount(main, 3);
-                Assert.True(Ui.Run(() => (bool)main.Get<DataGridView>("stockDataGridView")["잔고_매도제외", Row(main, "005930")].Value));
-                Assert.True(Ui.Run(() => (bool)main.Get<DataGridView>("stockDataGridView")["잔고_매수제외", Row(main, "000660")].Value));
+                // The login's own balance load may fill the grid again just after: its boxes are read once it has.
+                Ui.WaitFor(() => true.Equals(main.Get<DataGridView>("stockDataGridView")["잔고_매도제외", Row(main, "005930")].Value)
+                    && true.Equals(main.Get<DataGridView>("stockDataGridView")["잔고_매수제외", Row(main, "000660")].Value), "the kept boxes");
 
                 Ui.Run(() => main.Get<NumericUpDown>("allSellNumericUpDown").Value = 50);
                 Ui.Post(() => main.Get<Button>("allSellStockButton").PerformClick());

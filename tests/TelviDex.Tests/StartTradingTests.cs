@@ -134,7 +134,9 @@ namespace TelviDex.Tests
                 HitAndWaitForSkip(main, "035720", "미체결 주문이 있는 종목입니다.");
                 Assert.Single(Stub.Orders());
 
-                // The condition keeps each code in it once, and none that has left it.
+                // The condition keeps each code in it once, and none that has left it. (A hit's exit and entry are each
+                // looked up at the broker before they are applied, so only a lone signal of a code has a sure order.)
+                Stub.Control("condition?seq=3&code=035720&in=true");
                 Stub.Control("condition?seq=3&code=005930&in=false");
                 Ui.WaitFor(() => string.Join(",", Common.conditionObjectList.Find(o => o.조건식명 == "눌림목").itemObjetList.Select(i => i.종목코드)) == "035720",
                     "035720 alone in 눌림목's item list");
