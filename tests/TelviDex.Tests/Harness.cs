@@ -33,6 +33,9 @@ namespace TelviDex.Tests
                 Application.ThreadException += (s, e) => Console.Error.WriteLine(e.Exception);
                 control = new Control();
                 control.CreateControl();
+                // Mono's X11 loop can miss the wake-up of a call posted from another thread while no form's timer runs (between
+                // two tests): a timer of its own keeps the loop polling, as the main form's timers do while it is open.
+                new System.Windows.Forms.Timer { Interval = 250, Enabled = true };
                 ready.Set();
                 // Program.Main's own loop, run on this thread, ends this one as well when its form closes.
                 while (true) Application.Run();
