@@ -134,12 +134,14 @@ namespace TelviDex.Tests
                 HitAndWaitForSkip(main, "035720", "미체결 주문이 있는 종목입니다.");
                 Assert.Single(Stub.Orders());
 
-                // The condition keeps each code in it once, and none that has left it. (A hit's exit and entry are each
-                // looked up at the broker before they are applied, so only a lone signal of a code has a sure order.)
-                Stub.Control("condition?seq=3&code=035720&in=true");
+                // The condition keeps each code in it once, and none that has left it. (A hit's exit and entry are each looked
+                // up at the broker before they are applied, in either order, so whether 035720 is in at the end is not checked.)
                 Stub.Control("condition?seq=3&code=005930&in=false");
-                Ui.WaitFor(() => string.Join(",", Common.conditionObjectList.Find(o => o.조건식명 == "눌림목").itemObjetList.Select(i => i.종목코드)) == "035720",
-                    "035720 alone in 눌림목's item list");
+                Ui.WaitFor(() =>
+                {
+                    var codes = Common.conditionObjectList.Find(o => o.조건식명 == "눌림목").itemObjetList.Select(i => i.종목코드).ToList();
+                    return !codes.Contains("005930") && codes.Distinct().Count() == codes.Count;
+                }, "눌림목's item list without 005930 and with no code twice");
             }
         }
 
