@@ -33,8 +33,8 @@ namespace TelviDex.Tests
                 Application.ThreadException += (s, e) => Console.Error.WriteLine(e.Exception);
                 control = new Control();
                 control.CreateControl();
-                // Mono's X11 loop can miss the wake-up of a call posted from another thread while no form's timer runs (between
-                // two tests): a timer of its own keeps the loop polling, as the main form's timers do while it is open.
+                // A timer of its own keeps Mono's X11 loop polling between two tests, when no form's timers run, so a call
+                // posted from the test's thread is not left waiting for some other event to wake the loop.
                 new System.Windows.Forms.Timer { Interval = 250, Enabled = true };
                 ready.Set();
                 // Program.Main's own loop, run on this thread, ends this one as well when its form closes.
