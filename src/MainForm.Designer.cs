@@ -7,7 +7,7 @@ namespace TelviDex
         private System.Windows.Forms.ToolStripMenuItem 업데이트ToolStripMenuItem;
 
         /// <summary>
-        /// Designer-style initialisation. Fields, components and Dispose live in MainForm.cs / MainForm.12.cs.
+        /// Designer-style initialisation. Fields, components and Dispose live in MainForm.cs / MainForm.GridActions.cs.
         /// Handlers the constructor subscribes itself (login/request/start/stop/save/load/approve buttons,
         /// buyTypeRadioButton1/2, Load += PreloadHeavyTabs) are deliberately not wired here.
         /// </summary>

@@ -313,7 +313,7 @@ sealed class Broker
             }
             var r = Ok("조회가 완료되었습니다");
             r["tot_pur_amt"] = Z(pur); r["tot_evlt_amt"] = Z(evl); r["tot_evlt_pl"] = Z(evl - pur);
-            // The total rate goes in hundredths of a percent: the client divides it by 100 (MainForm.3.cs).
+            // The total rate goes in hundredths of a percent: the client divides it by 100 (MainForm.Account.cs).
             r["tot_prft_rt"] = Rate((evl - pur) * 100, pur); r["prsm_dpst_aset_amt"] = Z(Cash + evl);
             r["acnt_evlt_remn_indv_tot"] = rows;
             return r;

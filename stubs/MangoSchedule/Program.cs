@@ -1,5 +1,5 @@
 // Stand-in for: MangoSchedule.exe, the schedule program that TelviDex starts from its program
-// folder (MainForm.9.cs, MangoScheduleMenuItem_Click). It only shows that it started: a line on
+// folder (MainForm.Sell.cs, MangoScheduleMenuItem_Click). It only shows that it started: a line on
 // stdout, a line appended to the marker file MangoSchedule.started beside the exe, and a small
 // window (left out with --no-window, or when there is no display).
 using System;
