@@ -63,7 +63,7 @@ namespace TelviDex
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -184,7 +184,7 @@ namespace TelviDex
 
             // 보유 종목 수
             DAY_BUY_COUNT = A_Lists.Count;
-            this.totalStockCountLabel.Text = DAY_BUY_COUNT.ToString() ?? "";
+            this.totalStockCountLabel.Text = DAY_BUY_COUNT.ToString();
 
             // 종목코드 → 종목명 캐시
             foreach (var h in A_Lists)
@@ -254,7 +254,6 @@ namespace TelviDex
                     목표수익율 = matched.목표수익율;
                     스탑기준율 = matched.스탑기준율;
                     // 보유수량/가능수량은 서버값 우선
-                    _ = matched.매매가능수량;
                     매도보류 = matched.매도보류;
                     강제청산 = matched.강제청산;
                     매도제외 = matched.매도제외;
@@ -456,7 +455,7 @@ namespace TelviDex
             // Otherwise the previous text stays.
             if (!string.IsNullOrEmpty(summary))
             {
-                this.amountLabel6.Text = string.Format("{0:N0}", ToLong(summary)).ToString().Trim();
+                this.amountLabel6.Text = string.Format("{0:N0}", ToLong(summary)).Trim();
             }
 
             // Row j matches item j because the grid was cleared first. Profit shows red when above
