@@ -254,24 +254,19 @@ namespace TelviDex
             // Only the time of day matters here; the date part of these values is never displayed.
             // The defaults are a buy window from 09:00 to 20:00, sell-all and buy-all at 15:25,
             // and the second buy-all at 08:55.
-            DateTime dateTime = new DateTime(2010, 1, 1, 9, 0, 0);
-            buyTimePicker1.Value = dateTime;
+            buyTimePicker1.Value = new DateTime(2010, 1, 1, 9, 0, 0);
 
-            DateTime dateTime2 = new DateTime(2010, 1, 1, 20, 0, 0);
-            buyTimePicker2.Value = dateTime2;
+            buyTimePicker2.Value = new DateTime(2010, 1, 1, 20, 0, 0);
 
-            DateTime dateTimeSell = new DateTime(2010, 1, 1, 15, 25, 0);
-            allSellDateTimePicker.Value = dateTimeSell;
+            allSellDateTimePicker.Value = new DateTime(2010, 1, 1, 15, 25, 0);
 
-            DateTime dateTimeSell2 = new DateTime(2010, 1, 1, 15, 25, 0);
-            allBuyDateTimePicker.Value = dateTimeSell2;
+            allBuyDateTimePicker.Value = new DateTime(2010, 1, 1, 15, 25, 0);
 
             allBuy2DateTimePicker.Format = DateTimePickerFormat.Time;
             allBuy2DateTimePicker.ShowUpDown = true;
             allBuy2DateTimePicker.Format = DateTimePickerFormat.Custom;
             allBuy2DateTimePicker.CustomFormat = "HH:mm";
-            DateTime dateTimeSell3 = new DateTime(2010, 1, 1, 8, 55, 0);
-            allBuy2DateTimePicker.Value = dateTimeSell3;
+            allBuy2DateTimePicker.Value = new DateTime(2010, 1, 1, 8, 55, 0);
 
             // Saved settings are loaded after the picker defaults, so stored values override them.
             loadConfig();
@@ -802,7 +797,7 @@ namespace TelviDex
             }
             catch (Exception e)
             {
-                Console.WriteLine(e.Message.ToString());
+                Console.WriteLine(e.Message);
             }
 
             // 조건식 전송 후 매매 상태 On 전환, unless a refused request has already stopped trading
