@@ -299,8 +299,8 @@ namespace TelviDex
             isFirstAuto = false;
 
             string _multiSuffix = Constants.ProfileIndex > 1 ? string.Format(" [계정 {0}]", Constants.ProfileIndex) : "";
-            this.Text = Constants.PROGRAM_ALIAS + _multiSuffix + "   v_1.0.6";
-            _updateNotice = "   v_1.0.6";
+            this.Text = Constants.PROGRAM_ALIAS + _multiSuffix + "   v_" + Constants.APP_VERSION;
+            _updateNotice = "   v_" + Constants.APP_VERSION;
 
             loginButton.Enabled = true;
             loginButton.Click += loginButton_Click;
