@@ -73,15 +73,15 @@ namespace TelviDex
             {
                 // Find returns null when no condition has this name, and reading the number from
                 // null throws. stopCondition's catch handles that.
-                String strConditonId = Common.conditionObjectList.Find(o => o.조건식명 == CondName).조건식번호;
-                if (!strConditonId.Equals(String.Empty))
+                String CondIndex = Common.conditionObjectList.Find(o => o.조건식명 == CondName).조건식번호;
+                if (!CondIndex.Equals(String.Empty))
                 {
                     // The condition number is parsed as an int, so a non-numeric number throws.
                     // Each sent request waits one second, so stopping ten conditions can block for
                     // up to ten seconds.
-                    openApi.SendConditionStop(CondName, int.Parse(strConditonId));
+                    openApi.SendConditionStop(CondName, int.Parse(CondIndex));
 
-                    CommonFunction.WriteMessage(messagTextBox, "[조건식 중지요청][조건식명:" + CondName + "]" + strConditonId);
+                    CommonFunction.WriteMessage(messagTextBox, "[조건식 중지요청][조건식명:" + CondName + "]" + CondIndex);
                     Thread.Sleep(1000);
                 }
             }
@@ -178,16 +178,16 @@ namespace TelviDex
             this.stockDataGridView.Rows.Clear();
 
             // 보유 종목 리스트 만들기 (rmnd_qty > 0)
-            var A_Lists = (res.acnt_evlt_remn_indv_tot ?? new List<AccountHoldingItem>())
+            var holdings = (res.acnt_evlt_remn_indv_tot ?? new List<AccountHoldingItem>())
                 .Where(h => KV.I(h.rmnd_qty) > 0)
                 .ToList();
 
             // 보유 종목 수
-            DAY_BUY_COUNT = A_Lists.Count;
+            DAY_BUY_COUNT = holdings.Count;
             this.totalStockCountLabel.Text = DAY_BUY_COUNT.ToString();
 
             // 종목코드 → 종목명 캐시
-            foreach (var h in A_Lists)
+            foreach (var h in holdings)
             {
                 // Only holdings with both a code and a name go into the code-to-name cache.
                 if (!string.IsNullOrEmpty(h.stk_cd) && !string.IsNullOrEmpty(h.stk_nm))
@@ -197,9 +197,9 @@ namespace TelviDex
             }
 
             // 2) 화면 표시
-            for (int i = 0; i < A_Lists.Count; ++i)
+            for (int i = 0; i < holdings.Count; ++i)
             {
-                var row = A_Lists[i];
+                var row = holdings[i];
 
                 string 종목번호 = KV.Code(row.stk_cd);
                 string 종목명 = (row.stk_nm ?? "").Trim();
@@ -446,7 +446,7 @@ namespace TelviDex
                 return;
             }
 
-            var nLists = res.tdy_rlzt_pl_dtl ?? new List<DailyPnlItem>();
+            var details = res.tdy_rlzt_pl_dtl ?? new List<DailyPnlItem>();
 
             this.dayDataGridView.Rows.Clear();
 
@@ -460,9 +460,9 @@ namespace TelviDex
 
             // Row j matches item j because the grid was cleared first. Profit shows red when above
             // 0 and blue when below 0.
-            for (int j = 0; j < nLists.Count; ++j)
+            for (int j = 0; j < details.Count; ++j)
             {
-                var row = nLists[j];
+                var row = details[j];
 
                 double 당일매도손익 = KV.D(row.tdy_sel_pl);
 
@@ -507,7 +507,7 @@ namespace TelviDex
                 String 분할매수횟수 = this.stockDataGridView["잔고_분할매수횟수", k].Value.ToString();
                 String 목표수익율 = this.stockDataGridView["잔고_목표수익율", k].Value.ToString();
                 String 스탑기준율 = this.stockDataGridView["잔고_스탑기준율", k].Value.ToString();
-                String 매수가능수량 = this.stockDataGridView["잔고_보유수량", k].Value?.ToString() ?? "";
+                String 보유수량 = this.stockDataGridView["잔고_보유수량", k].Value?.ToString() ?? "";
                 String 매도보류 = this.stockDataGridView["잔고_매도보류", k].Value?.ToString() ?? "";
                 String 강제청산 = this.stockDataGridView["잔고_강제청산", k].Value?.ToString() ?? "";
                 bool 매도제외 = Convert.ToBoolean(this.stockDataGridView["잔고_매도제외", k].Value);
@@ -516,9 +516,9 @@ namespace TelviDex
                 
                 // The quantity is shown with thousands separators, such as "1,200", so the commas
                 // are stripped before saving. This gives "1200".
-                if (!string.IsNullOrEmpty(매수가능수량))
+                if (!string.IsNullOrEmpty(보유수량))
                 {
-                    매수가능수량 = 매수가능수량.Replace(",", "");
+                    보유수량 = 보유수량.Replace(",", "");
                 }
                  
                 String 조건식매수횟수 = this.stockDataGridView["잔고_조건식매수횟수", k].Value.ToString();
@@ -530,7 +530,7 @@ namespace TelviDex
                 String 트레이딩뷰매수횟수 = this.stockDataGridView["잔고_트레이딩뷰매수횟수", k].Value?.ToString() ?? "";
                 if (string.IsNullOrEmpty(트레이딩뷰매수횟수)) 트레이딩뷰매수횟수 = "0";
 
-                OrderModel orderModel = new OrderModel(account, 구분코드, 종목코드, 분할매수횟수, 목표수익율, 스탑기준율, 매수가능수량, 매도보류, 강제청산,
+                OrderModel orderModel = new OrderModel(account, 구분코드, 종목코드, 분할매수횟수, 목표수익율, 스탑기준율, 보유수량, 매도보류, 강제청산,
                     매도제외, 분할매수횟수이익, 조건식매수횟수, 분할매도횟수손실, 분할매도횟수, 목표수익율손실, 스탑기준율손실, 매수제외, 트레이딩뷰매수횟수);
 
                 Common.orderList.Add(orderModel);

@@ -695,7 +695,7 @@ namespace TelviDex
                 return;
             }
 
-            string[] array = new string[]
+            string[] conditionNames = new string[]
             {
             buyConditionComboBox.Text,
             buyConditionComboBox2.Text,
@@ -710,25 +710,25 @@ namespace TelviDex
             };
             // Counts only the non-empty condition boxes. Empty boxes are skipped by sendCondition
             // later.
-            int num = 0;
-            for (int i = 0; i < array.Length; i++)
+            int expectedCount = 0;
+            for (int i = 0; i < conditionNames.Length; i++)
             {
-                if (!string.IsNullOrEmpty(array[i]))
+                if (!string.IsNullOrEmpty(conditionNames[i]))
                 {
-                    num++;
+                    expectedCount++;
                 }
             }
             // A trailing empty combo box never counts as a duplicate. Distinct() folds all empty
             // entries into one "" value, so one is added whenever at least one box is empty.
-            // Example: three distinct names and seven empty boxes give num 3 + 1 = 4, and
+            // Example: three distinct names and seven empty boxes give expectedCount 3 + 1 = 4, and
             // Distinct() gives 3 names + "" = 4.
-            if (num < 10)
+            if (expectedCount < 10)
             {
-                num++;
+                expectedCount++;
             }
             // A mismatch means two boxes hold the same condition name. In that case nothing is
             // sent and the trading state is left untouched.
-            if (num != array.Distinct().Count())
+            if (expectedCount != conditionNames.Distinct().Count())
             {
                 using (new CenterWinDialog(this))
                 {
