@@ -277,7 +277,7 @@ namespace TelviDex
             Common.openApi.OnEventConnect += OnEventConnect;
             Common.openApi.OnReceiveMsg += OnReceiveMsg;
 
-            // ── 신규 Kiwoom 이벤트 구독 ───────────────────────────────────────
+            // ── Kiwoom 이벤트 구독 ───────────────────────────────────────
             Common.openApi.Ws.OnReceiveConditionList  += OnReceiveConditionList;
             Common.openApi.Ws.OnReceiveRealCondition  += OnReceiveRealCondition;
             Common.openApi.Ws.OnReceiveRealPrice      += OnReceiveRealPrice;
