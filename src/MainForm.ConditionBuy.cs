@@ -89,7 +89,6 @@ namespace TelviDex
                         bool isTradingView = false;   //해당조건식 종목 분할매수일경우 체크
                         int 기존매수횟수 = 0;
                         int 분할매수금액 = 0;
-                        int tradingviewBuyIdx = 0; //편입된조건식 분할매수일 경우 구매한 잔고의 인덱스
                         string sHHmm1 = this.buyTimePicker1.Value.ToString("HH") + this.buyTimePicker1.Value.ToString("mm");
                         string sHHmm2 = this.buyTimePicker2.Value.ToString("HH") + this.buyTimePicker2.Value.ToString("mm");
                         string nowTime = DateTime.Now.ToString("HHmm");
@@ -266,8 +265,7 @@ namespace TelviDex
                                         // Remove the code before adding it again, so buyItemList
                                         // holds only one entry per code.
                                         removeBuyItemList(종목코드, 종목명);
-                                        ItemInfo itemInfo = new ItemInfo(종목코드, 종목명);
-                                        buyItemList.Add(itemInfo);
+                                        buyItemList.Add(new ItemInfo(종목코드, 종목명));
 
                                         if (isTradingView)
                                         { //조건식 분할매수일 경우 분할횟수 수정

@@ -34,39 +34,30 @@ namespace TelviDex
                 autoBuyCheckBox.Checked = Convert.ToBoolean(configModel.autoBuyCheckBox);
                 buyTimeCheckBox.Checked = Convert.ToBoolean(configModel.buyTimeCheckBox);
 
-                string buyTimeText1 = configModel.buyTimePicker1;
-                string buyTimeText2 = configModel.buyTimePicker2;
-
                 if (buyTimeCheckBox.Checked)
                 {
                     buyTimePicker1.Enabled = false;
                     buyTimePicker2.Enabled = false;
-                    DateTime newTime1 = new DateTime(2010, 1, 1, 9, 0, 0);
-                    buyTimePicker1.Value = newTime1;
-                    DateTime newTime2 = new DateTime(2010, 1, 1, 20, 0, 0);
-                    buyTimePicker2.Value = newTime2;
+                    buyTimePicker1.Value = new DateTime(2010, 1, 1, 9, 0, 0);
+                    buyTimePicker2.Value = new DateTime(2010, 1, 1, 20, 0, 0);
                 }
                 else
                 {
                     buyTimePicker1.Enabled = true;
                     buyTimePicker2.Enabled = true;
 
-                    string[] timeParts = buyTimeText1.Split(':');
+                    string[] timeParts = configModel.buyTimePicker1.Split(':');
 
                     if (timeParts.Length == 2)
                     {
-                        DateTime newTime = new DateTime(2010, 1, 1, int.Parse(timeParts[0]), int.Parse(timeParts[1]), 0);
-
-                        buyTimePicker1.Value = newTime;
+                        buyTimePicker1.Value = new DateTime(2010, 1, 1, int.Parse(timeParts[0]), int.Parse(timeParts[1]), 0);
                     }
 
-                    string[] timeParts2 = buyTimeText2.Split(':');
+                    string[] timeParts2 = configModel.buyTimePicker2.Split(':');
 
                     if (timeParts2.Length == 2)
                     {
-                        DateTime newTime = new DateTime(2010, 1, 1, int.Parse(timeParts2[0]), int.Parse(timeParts2[1]), 0);
-
-                        buyTimePicker2.Value = newTime;
+                        buyTimePicker2.Value = new DateTime(2010, 1, 1, int.Parse(timeParts2[0]), int.Parse(timeParts2[1]), 0);
                     }
                 }
 
@@ -194,9 +185,7 @@ namespace TelviDex
 
                 if (timePartsSell.Length == 2)
                 {
-                    DateTime newTime = new DateTime(2010, 1, 1, int.Parse(timePartsSell[0]), int.Parse(timePartsSell[1]), 0);
-
-                    allSellDateTimePicker.Value = newTime;
+                    allSellDateTimePicker.Value = new DateTime(2010, 1, 1, int.Parse(timePartsSell[0]), int.Parse(timePartsSell[1]), 0);
                 }
 
                 profitSellCheckBox.Checked = Convert.ToBoolean(configModel.profitSellCheckBox);
@@ -255,9 +244,7 @@ namespace TelviDex
 
                 if (timePartsBuy.Length == 2)
                 {
-                    DateTime newTime = new DateTime(2010, 1, 1, int.Parse(timePartsBuy[0]), int.Parse(timePartsBuy[1]), 0);
-
-                    allBuyDateTimePicker.Value = newTime;
+                    allBuyDateTimePicker.Value = new DateTime(2010, 1, 1, int.Parse(timePartsBuy[0]), int.Parse(timePartsBuy[1]), 0);
                 }
 
 
@@ -275,9 +262,7 @@ namespace TelviDex
 
                 if (timePartsBuy2.Length == 2)
                 {
-                    DateTime newTime = new DateTime(2010, 1, 1, int.Parse(timePartsBuy2[0]), int.Parse(timePartsBuy2[1]), 0);
-
-                    allBuy2DateTimePicker.Value = newTime;
+                    allBuy2DateTimePicker.Value = new DateTime(2010, 1, 1, int.Parse(timePartsBuy2[0]), int.Parse(timePartsBuy2[1]), 0);
                 }
 
 
@@ -509,7 +494,6 @@ namespace TelviDex
                     sendTelegramMessage("키움 계좌에 로그인되었습니다.");
 
                     string accName = Common.openApi.GetLoginInfo("USER_NAME");
-                    string accUserId = Common.openApi.GetLoginInfo("USER_ID");
                     string userAccount = Common.openApi.GetLoginInfo("ACCLIST");
 
                     accountLabel.Text = userAccount;

@@ -123,12 +123,7 @@ namespace TelviDex
         {
             RunOnUI(() =>
             {
-                var seq      = data["seq"]?.ToString()?.Trim();
-                var contYn   = data["cont_yn"]?.ToString();
-                var nextKey  = data["next_key"]?.ToString();
-                var returnCode = data["return_code"]?.ToString();
                 var dataArray = data["data"] as JArray;
-                var dataCount = dataArray?.Count ?? 0;
 
                 // 조건식번호 → conditionObjectList 에서 조건식명 얻기
                 string strConditionIndex = data["seq"]?.ToString()?.Trim() ?? "";
@@ -248,8 +243,7 @@ namespace TelviDex
 
                             if (reBuyCheckBox.Checked)
                             {
-                                ItemInfo reBuyItemInfo = new ItemInfo(종목코드, 종목명);
-                                buyItemList.Add(reBuyItemInfo);
+                                buyItemList.Add(new ItemInfo(종목코드, 종목명));
                             }
 
                             CommonFunction.WriteLog("order", $"완전체결 → 계좌 재조회 {종목코드}");
