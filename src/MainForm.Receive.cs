@@ -171,7 +171,7 @@ namespace TelviDex
                             conditionItemDataGridView["조건종목_거래량", 0].Value = $"{거래량:N0}";
                             // This response carries no traded value, so the column is filled with
                             // 0.
-                            conditionItemDataGridView["조건종목_거래대금", 0].Value = $"0";
+                            conditionItemDataGridView["조건종목_거래대금", 0].Value = "0";
                             conditionItemDataGridView["조건종목_조건식", 0].Value = strConditionName;
                             conditionItemDataGridView["조건종목_시간", 0].Value = DateTime.Now.ToString("HH:mm:ss");
                             conditionItemDataGridView["조건종목_매수", 0].Value = "매수";
@@ -289,7 +289,7 @@ namespace TelviDex
             {
                 // This handler both clears and refills every buy and sell selector and the shared
                 // condition list, so it runs through RunOnUI rather than on the socket thread.
-                Console.WriteLine($"-------------------------------------------");
+                Console.WriteLine("-------------------------------------------");
                 Console.WriteLine($"[OnReceiveConditionList] items={items.Count}");
 
                 CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
