@@ -41,19 +41,19 @@ namespace TelviDex
 
                     // If the code is already in the grid, that row is updated and its entry count
                     // goes up. Otherwise a new row is inserted at the top.
-                    bool isUpdateCond = true;
-                    int Index = 0;
+                    bool isNewRow = true;
+                    int rowIndex = 0;
                     for (int dr = 0; dr < conditionItemDataGridView.RowCount; dr++)
                     {
                         if (종목코드.Equals(conditionItemDataGridView["조건종목_종목코드", dr].Value.ToString()))
                         {
-                            Index = dr;
-                            isUpdateCond = false;
+                            rowIndex = dr;
+                            isNewRow = false;
                             break;
                         }
                     }
                     //처음 편입
-                    if (isUpdateCond)
+                    if (isNewRow)
                     {
                         this.conditionItemDataGridView.Rows.Insert(0);
                         conditionItemDataGridView["조건종목_구분", 0].Value = 구분;
@@ -75,18 +75,18 @@ namespace TelviDex
                     {
                         // The count may have been written with thousands separators, so commas are
                         // removed before parsing.
-                        int 편입횟수 = int.Parse(conditionItemDataGridView["조건종목_편입횟수", Index].Value.ToString().Replace(",", ""));
-                        conditionItemDataGridView["조건종목_편입횟수", Index].Value = (++편입횟수);
-                        conditionItemDataGridView["조건종목_구분", Index].Value = "편입";
-                        conditionItemDataGridView["조건종목_조건식", Index].Value = strConditionName;
-                        conditionItemDataGridView["조건종목_구분", Index].Style.BackColor = System.Drawing.Color.Yellow;
+                        int 편입횟수 = int.Parse(conditionItemDataGridView["조건종목_편입횟수", rowIndex].Value.ToString().Replace(",", ""));
+                        conditionItemDataGridView["조건종목_편입횟수", rowIndex].Value = (++편입횟수);
+                        conditionItemDataGridView["조건종목_구분", rowIndex].Value = "편입";
+                        conditionItemDataGridView["조건종목_조건식", rowIndex].Value = strConditionName;
+                        conditionItemDataGridView["조건종목_구분", rowIndex].Style.BackColor = System.Drawing.Color.Yellow;
                     }
                     //  여기에 조건식 자동매수해야함
                     Console.WriteLine("조건식 자동매수 ===" + this.isTrading);
                     Console.WriteLine("조건식 자동매수 ===" + autoBuyCheckBox.Checked);
                     if (this.isTrading && autoBuyCheckBox.Checked)
                     {
-                        bool isTradingView = false;   //해당조건식 종목 분할매수일경우 체크
+                        bool isSplitBuy = false;   //해당조건식 종목 분할매수일경우 체크
                         int 기존매수횟수 = 0;
                         int 분할매수금액 = 0;
                         string sHHmm1 = this.buyTimePicker1.Value.ToString("HH") + this.buyTimePicker1.Value.ToString("mm");
@@ -153,7 +153,7 @@ namespace TelviDex
                                 // The count is only increased in memory here. It is written back
                                 // to the grid and the order list only after the order is accepted.
                                 기존매수횟수 = 기존매수횟수 + 1;
-                                isTradingView = true;
+                                isSplitBuy = true;
                             }
                             else
                             {
@@ -181,7 +181,7 @@ namespace TelviDex
                             // single shared amount, then the amount set for whichever combo box
                             // matches this condition. If none match, it stays 0 and the buy is
                             // skipped.
-                            if (isTradingView)
+                            if (isSplitBuy)
                             {
                                 매수금액 = 분할매수금액;
                             }
@@ -254,7 +254,7 @@ namespace TelviDex
 
                                     int lRet = openApi.SendOrder("주식주문", sAccNo, 1, 종목코드,
                                         qty, 현재가, sHogaGb, ""); //주문
-                                    CommonFunction.WriteLog("order", "[조건식 매수주문] 결과=" + lRet.ToString() + " [" + 종목코드 + "][" + 종목명 + "][조건식:" + conditionObject.조건식명 + "][수량:" + qty.ToString() + "][가격:" + 현재가.ToString() + "][구분:" + (isTradingView ? "분할매수" : "신규매수") + "]");
+                                    CommonFunction.WriteLog("order", "[조건식 매수주문] 결과=" + lRet.ToString() + " [" + 종목코드 + "][" + 종목명 + "][조건식:" + conditionObject.조건식명 + "][수량:" + qty.ToString() + "][가격:" + 현재가.ToString() + "][구분:" + (isSplitBuy ? "분할매수" : "신규매수") + "]");
 
                                     // Zero means the order was accepted for sending, not that it
                                     // was filled.
@@ -267,7 +267,7 @@ namespace TelviDex
                                         removeBuyItemList(종목코드, 종목명);
                                         buyItemList.Add(new ItemInfo(종목코드, 종목명));
 
-                                        if (isTradingView)
+                                        if (isSplitBuy)
                                         { //조건식 분할매수일 경우 분할횟수 수정
 
                                             for (int dr = 0; dr < this.stockDataGridView.RowCount; dr++)

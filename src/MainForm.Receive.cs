@@ -64,10 +64,10 @@ namespace TelviDex
         {
             // The stored values are read instead of the textboxes, because a masked textbox does
             // not hold the key. Whitespace-only input counts as empty after Trim.
-            string approveKey = _apiKeyValue.Trim();
+            string apiKey = _apiKeyValue.Trim();
             string secretKey  = _secretKeyValue.Trim();
 
-            if (string.IsNullOrEmpty(approveKey))
+            if (string.IsNullOrEmpty(apiKey))
             {
                 // The message box is posted with BeginInvoke so this method returns at once. Auto
                 // start is unchecked, so it will not retry with missing keys.
@@ -457,11 +457,11 @@ namespace TelviDex
             // 현재가/등락률/전일대비/거래량 — 종목 기본정보 조회
             try
             {
-                var count = await openApi.Rest.GetStockBasicInfo(종목코드);
-                현재가  = (int)ParseSignedAbs(count["cur_prc"]?.ToString());
-                등락률  = count["flu_rt"]?.ToString()?.Trim() ?? "0";
-                전일대비 = ParseSignedInt(count["pred_pre"]?.ToString());
-                거래량  = (int)ParseSignedAbs(count["trde_qty"]?.ToString());
+                var basicInfo = await openApi.Rest.GetStockBasicInfo(종목코드);
+                현재가  = (int)ParseSignedAbs(basicInfo["cur_prc"]?.ToString());
+                등락률  = basicInfo["flu_rt"]?.ToString()?.Trim() ?? "0";
+                전일대비 = ParseSignedInt(basicInfo["pred_pre"]?.ToString());
+                거래량  = (int)ParseSignedAbs(basicInfo["trde_qty"]?.ToString());
             }
             catch (Exception ex)
             {
