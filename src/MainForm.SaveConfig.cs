@@ -165,35 +165,35 @@ namespace TelviDex
                 new JProperty("useOnecAmoutCheckBox", useOnecAmoutCheckBox.Checked),
                 new JProperty("sellRateAllCheckBox", sellRateAllCheckBox.Checked),
                 new JProperty("toolTipShowCheckBox", toolTipShowCheckBox.Checked),
-                // (2) 재진입 허용
+                // 재진입 허용
                 new JProperty("reBuyCheckBox", reBuyCheckBox.Checked),
-                // (3) 미체결 정정/취소
+                // 미체결 정정/취소
                 new JProperty("buyCancelCheckBox", buyCancelCheckBox.Checked),
                 new JProperty("sellCancelCheckBox", sellCancelCheckBox.Checked),
                 new JProperty("buyCancelDirectCheckBox", buyCancelDirectCheckBox.Checked),
                 new JProperty("sellCancelDirectCheckBox", sellCancelDirectCheckBox.Checked),
                 new JProperty("buyWaitSecondNumericUpDown", buyWaitSecondNumericUpDown.Value),
                 new JProperty("sellWaitSecondNumericUpDown", sellWaitSecondNumericUpDown.Value),
-                // (5) 당일매도 매수금지
+                // 당일매도 매수금지
                 new JProperty("allBuyCheckBox", allBuyCheckBox.Checked),
                 new JProperty("allBuyDateTimePicker", allBuyDateTimePicker.Text),
                 new JProperty("allBuyItem1CheckBox", allBuyItem1CheckBox.Checked),
                 new JProperty("allBuyItem2CheckBox", allBuyItem2CheckBox.Checked),
                 new JProperty("allBuyItem3CheckBox", allBuyItem3CheckBox.Checked),
-                // (6) 매도금지
+                // 매도금지
                 new JProperty("allBuy2CheckBox", allBuy2CheckBox.Checked),
                 new JProperty("allBuy2DateTimePicker", allBuy2DateTimePicker.Text),
-                // (7) 불타기 분할진행 초기화
+                // 불타기 분할진행 초기화
                 new JProperty("divideResetSellCheckBox", divideResetSellCheckBox.Checked),
                 new JProperty("divideResetSellNumericUpDown", divideResetSellNumericUpDown.Value),
-                // 불타기 매수금지 (연번4)
+                // 불타기 매수금지
                 new JProperty("divideNoBuyCheckBox", divideNoBuyCheckBox.Checked),
-                // (9) 1매수 =평균단가
+                // 1매수 =평균단가
                 new JProperty("oneBuyCheckBox", oneBuyCheckBox.Checked),
-                // 물타기/불타기 선택 (연번9)
+                // 물타기/불타기 선택
                 new JProperty("waterRadioButton1", waterRadioButton1.Checked),
                 new JProperty("waterRadioButton2", waterRadioButton2.Checked),
-                // 손실시 물타기 옵션 (연번20~35)
+                // 손실시 물타기 옵션
                 new JProperty("divideLossCheckBox", divideLossCheckBox.Checked),
                 new JProperty("divideLossCheckBox1", divideLossCheckBox1.Checked),
                 new JProperty("divideLossCheckBox2", divideLossCheckBox2.Checked),
@@ -219,13 +219,13 @@ namespace TelviDex
                 new JProperty("divideLossAmountNumericUpDown3", divideLossAmountNumericUpDown3.Value),
                 new JProperty("divideLossAmountNumericUpDown4", divideLossAmountNumericUpDown4.Value),
                 new JProperty("divideLossAmountNumericUpDown5", divideLossAmountNumericUpDown5.Value),
-                // 잔량청산 지정수익율 (연번36)
+                // 잔량청산 지정수익율
                 new JProperty("allSellNumericUpDown", allSellNumericUpDown.Value),
-                // (4) 1단계물타기/불타기 (연번37)
+                // 1단계물타기/불타기
                 new JProperty("fireCheckBox", fireCheckBox.Checked),
                 new JProperty("fireRadioButton1", fireRadioButton1.Checked),
                 new JProperty("fireRadioButton2", fireRadioButton2.Checked),
-                // 필드 1(승인키/API Key/Secret Key): 암호화하여 저장
+                // 승인키/API Key/Secret Key: 암호화하여 저장
                 new JProperty("approveKeyTextBox", CommonFunction.EncryptField(_approveKeyValue)),
                 new JProperty("apiKeyTextBox", CommonFunction.EncryptField(_apiKeyValue)),
                 new JProperty("secretKeyTextBox", CommonFunction.EncryptField(_secretKeyValue)),
