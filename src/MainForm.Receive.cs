@@ -64,10 +64,10 @@ namespace TelviDex
         {
             // The stored values are read instead of the textboxes, because a masked textbox does
             // not hold the key. Whitespace-only input counts as empty after Trim.
-            string approveKey = _apiKeyValue.Trim();
+            string apiKey = _apiKeyValue.Trim();
             string secretKey  = _secretKeyValue.Trim();
 
-            if (string.IsNullOrEmpty(approveKey))
+            if (string.IsNullOrEmpty(apiKey))
             {
                 // The message box is posted with BeginInvoke so this method returns at once. Auto
                 // start is unchecked, so it will not retry with missing keys.
@@ -123,12 +123,7 @@ namespace TelviDex
         {
             RunOnUI(() =>
             {
-                var seq      = data["seq"]?.ToString()?.Trim();
-                var contYn   = data["cont_yn"]?.ToString();
-                var nextKey  = data["next_key"]?.ToString();
-                var returnCode = data["return_code"]?.ToString();
                 var dataArray = data["data"] as JArray;
-                var dataCount = dataArray?.Count ?? 0;
 
                 // 조건식번호 → conditionObjectList 에서 조건식명 얻기
                 string strConditionIndex = data["seq"]?.ToString()?.Trim() ?? "";
@@ -176,7 +171,7 @@ namespace TelviDex
                             conditionItemDataGridView["조건종목_거래량", 0].Value = $"{거래량:N0}";
                             // This response carries no traded value, so the column is filled with
                             // 0.
-                            conditionItemDataGridView["조건종목_거래대금", 0].Value = $"0";
+                            conditionItemDataGridView["조건종목_거래대금", 0].Value = "0";
                             conditionItemDataGridView["조건종목_조건식", 0].Value = strConditionName;
                             conditionItemDataGridView["조건종목_시간", 0].Value = DateTime.Now.ToString("HH:mm:ss");
                             conditionItemDataGridView["조건종목_매수", 0].Value = "매수";
@@ -248,8 +243,7 @@ namespace TelviDex
 
                             if (reBuyCheckBox.Checked)
                             {
-                                ItemInfo reBuyItemInfo = new ItemInfo(종목코드, 종목명);
-                                buyItemList.Add(reBuyItemInfo);
+                                buyItemList.Add(new ItemInfo(종목코드, 종목명));
                             }
 
                             CommonFunction.WriteLog("order", $"완전체결 → 계좌 재조회 {종목코드}");
@@ -295,7 +289,7 @@ namespace TelviDex
             {
                 // This handler both clears and refills every buy and sell selector and the shared
                 // condition list, so it runs through RunOnUI rather than on the socket thread.
-                Console.WriteLine($"-------------------------------------------");
+                Console.WriteLine("-------------------------------------------");
                 Console.WriteLine($"[OnReceiveConditionList] items={items.Count}");
 
                 CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
@@ -463,11 +457,11 @@ namespace TelviDex
             // 현재가/등락률/전일대비/거래량 — 종목 기본정보 조회
             try
             {
-                var count = await openApi.Rest.GetStockBasicInfo(종목코드);
-                현재가  = (int)ParseSignedAbs(count["cur_prc"]?.ToString());
-                등락률  = count["flu_rt"]?.ToString()?.Trim() ?? "0";
-                전일대비 = ParseSignedInt(count["pred_pre"]?.ToString());
-                거래량  = (int)ParseSignedAbs(count["trde_qty"]?.ToString());
+                var basicInfo = await openApi.Rest.GetStockBasicInfo(종목코드);
+                현재가  = (int)ParseSignedAbs(basicInfo["cur_prc"]?.ToString());
+                등락률  = basicInfo["flu_rt"]?.ToString()?.Trim() ?? "0";
+                전일대비 = ParseSignedInt(basicInfo["pred_pre"]?.ToString());
+                거래량  = (int)ParseSignedAbs(basicInfo["trde_qty"]?.ToString());
             }
             catch (Exception ex)
             {
