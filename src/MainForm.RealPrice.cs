@@ -48,7 +48,7 @@ namespace TelviDex
                         long 평가손익 = 평가금액 - 매입금액;
                         // Yield is measured against the per-share purchase price, so a zero 매입가
                         // gives an infinite or NaN yield that then passes into every rule below.
-                        double 수익률 = (double)(100L * (현재가 - 매입가)) / (double)매입가;
+                        double 수익률 = (double)(100L * (현재가 - 매입가)) / 매입가;
                         // A fixed 0.22 percentage points is taken off before display and before
                         // any rule compares it; e.g. 5,000 bought and 5,100 now gives 2.00 - 0.22
                         // = 1.78.
@@ -159,7 +159,7 @@ namespace TelviDex
                                         else if (수익률 < 목표수익율손실)
                                         {
                                             // 최저값 갱신
-                                            목표수익율손실 = (double)(수익률);
+                                            목표수익율손실 = 수익률;
                                             // The new stop is the new low plus the gap setting, so
                                             // the stop only follows the yield downward.
                                             스탑기준율손실 = 수익률 + (double)stopProfitNumericUpDown3.Value;
@@ -288,7 +288,7 @@ namespace TelviDex
                                     }
                                     else if (가능수량 > 0)
                                     {
-                                        double 기준율 = (double)(수익률);
+                                        double 기준율 = 수익률;
                                         // The stages must fire in order: stage N needs the stored
                                         // count to be N-1, so a jump past several thresholds still
                                         // takes only one stage per tick.
@@ -322,12 +322,12 @@ namespace TelviDex
                                                 if (가능수량 < 분할매도수량) 분할매도수량 = 가능수량;
                                                 ItemInfo 매수종목 = new ItemInfo(종목코드, 종목명);
                                                 buyWaterItemList.Add(매수종목);
-                                                stockDataGridView["잔고_가능수량", row].Value = (가능수량 - 분할매도수량).ToString() ?? "";
+                                                stockDataGridView["잔고_가능수량", row].Value = (가능수량 - 분할매도수량).ToString();
                                                 stockDataGridView["잔고_구분", row].Value = "매도이익";
                                                 stockDataGridView["잔고_구분", row].Style.BackColor = Color.Yellow;
-                                                stockDataGridView["잔고_분할매도횟수", row].Value = 분할매도횟수.ToString() ?? "";
+                                                stockDataGridView["잔고_분할매도횟수", row].Value = 분할매도횟수.ToString();
                                                 OrderModel om2 = Common.orderList.Find(o => o.종목코드.Equals(종목코드));
-                                                if (om2 != null) { om2.구분 = "분할매도이익"; om2.분할매도횟수 = 분할매도횟수.ToString() ?? ""; om2.매매가능수량 = (가능수량 - 분할매도수량).ToString() ?? ""; }
+                                                if (om2 != null) { om2.구분 = "분할매도이익"; om2.분할매도횟수 = 분할매도횟수.ToString(); om2.매매가능수량 = (가능수량 - 분할매도수량).ToString(); }
                                                 // State is saved before the order is sent, so a
                                                 // failed order still leaves the stage count
                                                 // advanced.
@@ -382,12 +382,12 @@ namespace TelviDex
                                                 if (가능수량 < 분할매도수량) 분할매도수량 = 가능수량;
                                                 ItemInfo 매도종목 = new ItemInfo(종목코드, 종목명);
                                                 divideLossItemList.Add(매도종목);
-                                                stockDataGridView["잔고_가능수량", row].Value = (가능수량 - 분할매도수량).ToString() ?? "";
+                                                stockDataGridView["잔고_가능수량", row].Value = (가능수량 - 분할매도수량).ToString();
                                                 stockDataGridView["잔고_구분", row].Value = "분할매도손실";
                                                 stockDataGridView["잔고_구분", row].Style.BackColor = Color.LightCoral;
-                                                stockDataGridView["잔고_분할매도횟수손실", row].Value = 분할횟수손실.ToString() ?? "";
+                                                stockDataGridView["잔고_분할매도횟수손실", row].Value = 분할횟수손실.ToString();
                                                 OrderModel om3 = Common.orderList.Find(o => o.종목코드.Equals(종목코드));
-                                                if (om3 != null) { om3.구분 = "분할매도손실"; om3.분할매도횟수손실 = 분할횟수손실.ToString() ?? ""; om3.매매가능수량 = (가능수량 - 분할매도수량).ToString() ?? ""; }
+                                                if (om3 != null) { om3.구분 = "분할매도손실"; om3.분할매도횟수손실 = 분할횟수손실.ToString(); om3.매매가능수량 = (가능수량 - 분할매도수량).ToString(); }
                                                 saveOrder();
                                                 int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 분할매도수량, 자동매도수량, 매도가격유형, "");
                                                 if (매도결과 == 0) insertAutoDataGridView("매도주문(분할매도손실" + 분할횟수손실.ToString() + ")", 종목코드, 종목명, 자동매도수량, 분할매도수량);
@@ -458,7 +458,7 @@ namespace TelviDex
                                     {
                                         분할매수횟수++;
                                         stockDataGridView["잔고_구분", row].Value = "분할매수";
-                                        stockDataGridView["잔고_분할매수횟수", row].Value = 분할매수횟수.ToString() ?? "";
+                                        stockDataGridView["잔고_분할매수횟수", row].Value = 분할매수횟수.ToString();
                                         stockDataGridView["잔고_구분", row].Style.BackColor = Color.Yellow;
                                         insertAutoDataGridView("매수주문(" + 매수수익율.ToString() + "%분할)", 종목코드, 종목명, 물타기매수가, 매수수량3);
                                     }
@@ -509,7 +509,7 @@ namespace TelviDex
                                     {
                                         분할매수횟수이익++;
                                         stockDataGridView["잔고_구분", row].Value = "분할매수";
-                                        stockDataGridView["잔고_분할매수횟수이익", row].Value = 분할매수횟수이익.ToString() ?? "";
+                                        stockDataGridView["잔고_분할매수횟수이익", row].Value = 분할매수횟수이익.ToString();
                                         stockDataGridView["잔고_구분", row].Style.BackColor = Color.Yellow;
                                         insertAutoDataGridView("매수주문(" + 매수수익율.ToString() + "%분할)", 종목코드, 종목명, 불타기매수가, 매수수량3);
                                     }
