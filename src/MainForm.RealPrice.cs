@@ -134,7 +134,6 @@ namespace TelviDex
                                 if (sellTypeCheckBox3.Checked)
                                 {
                                     double 조건시작점 = (double)startProfitNumericUpDown3.Value;
-                                    double 조건수익차이 = (double)stopProfitNumericUpDown3.Value;
                                     string 매도구분 = stockDataGridView["잔고_구분", row].Value.ToString();
                                     // A missing cell is read as "0", and 0 is the marker that the
                                     // trailing-loss rule has not yet started for this row.
@@ -200,7 +199,6 @@ namespace TelviDex
                                 if (sellTypeCheckBox2.Checked)
                                 {
                                     double 조건시작점 = (double)startProfitNumericUpDown.Value;
-                                    double 조건수익차이 = (double)stopProfitNumericUpDown.Value;
                                     // A row already marked "트레일링" is being tracked; any other
                                     // label goes to the start check below.
                                     if (stockDataGridView["잔고_구분", row].Value.ToString().Equals("트레일링"))
@@ -320,8 +318,7 @@ namespace TelviDex
                                                 // The stage quantity is capped at what is currently
                                                 // sellable.
                                                 if (가능수량 < 분할매도수량) 분할매도수량 = 가능수량;
-                                                ItemInfo 매수종목 = new ItemInfo(종목코드, 종목명);
-                                                buyWaterItemList.Add(매수종목);
+                                                buyWaterItemList.Add(new ItemInfo(종목코드, 종목명));
                                                 stockDataGridView["잔고_가능수량", row].Value = (가능수량 - 분할매도수량).ToString();
                                                 stockDataGridView["잔고_구분", row].Value = "매도이익";
                                                 stockDataGridView["잔고_구분", row].Style.BackColor = Color.Yellow;
@@ -380,8 +377,7 @@ namespace TelviDex
                                             if (분할매도수량 > 0 && 분할매도대기아님)
                                             {
                                                 if (가능수량 < 분할매도수량) 분할매도수량 = 가능수량;
-                                                ItemInfo 매도종목 = new ItemInfo(종목코드, 종목명);
-                                                divideLossItemList.Add(매도종목);
+                                                divideLossItemList.Add(new ItemInfo(종목코드, 종목명));
                                                 stockDataGridView["잔고_가능수량", row].Value = (가능수량 - 분할매도수량).ToString();
                                                 stockDataGridView["잔고_구분", row].Value = "분할매도손실";
                                                 stockDataGridView["잔고_구분", row].Style.BackColor = Color.LightCoral;
@@ -466,8 +462,7 @@ namespace TelviDex
 
                                     // The code is listed whether the order succeeded or failed, so
                                     // a failed buy still blocks further buys for that code.
-                                    ItemInfo 디버깅용 = new ItemInfo(종목코드, 종목명);
-                                    buyWaterItemList.Add(디버깅용);
+                                    buyWaterItemList.Add(new ItemInfo(종목코드, 종목명));
                                     saveOrder();
                                 }
                             }
@@ -515,10 +510,9 @@ namespace TelviDex
                                     }
                                     else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "분할매수 매수주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[분할매수 매수요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); }
 
-                                    ItemInfo 디버깅용 = new ItemInfo(종목코드, 종목명);
                                     // Averaging-up buys are tracked in buyFireItemList, so they do
                                     // not block averaging down or staged sales.
-                                    buyFireItemList.Add(디버깅용);
+                                    buyFireItemList.Add(new ItemInfo(종목코드, 종목명));
                                     saveOrder();
                                 }
                             }
