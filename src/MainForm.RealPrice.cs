@@ -93,16 +93,16 @@ namespace TelviDex
                             // rules below never run for it on this tick.
                             if (매도제외) break;
 
-                            // The price goes into a variable named as a quantity; it is the order
-                            // price passed to SendOrder, forced to 0 for type "03" and replaced by
+                            // The order price passed to SendOrder starts as the current price; it is
+                            // forced to 0 for type "03" and replaced by
                             // a tick-offset price for type "00".
-                            int 자동매도수량 = 현재가;
+                            int 자동매도가 = 현재가;
                             string 매도계좌 = accountLabel.Text;
                             // The first two characters of the combo text are the order price type,
                             // so every combo item must start with a two-character code.
                             string 매도가격유형 = optionSellComboBox.Text.Substring(0, 2);
-                            if ("03".Equals(매도가격유형)) 자동매도수량 = 0;
-                            else if ("00".Equals(매도가격유형)) 자동매도수량 = getLimitOrderPrice(종목코드, 자동매도수량, (int)sellHogaNumericUpDown.Value);
+                            if ("03".Equals(매도가격유형)) 자동매도가 = 0;
+                            else if ("00".Equals(매도가격유형)) 자동매도가 = getLimitOrderPrice(종목코드, 자동매도가, (int)sellHogaNumericUpDown.Value);
 
                             bool 옵션매도딜레이체크 = true;
                             if (delaySellCheckBox.Checked)
@@ -148,11 +148,11 @@ namespace TelviDex
                                         // e.g. low -5.00 with gap 2 puts the stop at -3.00.
                                         if (수익률 > 스탑기준율손실)
                                         {
-                                            int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도수량, 매도가격유형, "");
+                                            int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도가, 매도가격유형, "");
                                             // On success the sellable quantity is zeroed on the
                                             // grid at once so later ticks see nothing left to sell
                                             // before the broker balance refreshes.
-                                            if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; stockDataGridView["잔고_구분", row].Value = "이익청산"; insertAutoDataGridView("매도주문(트레일링손실스탑)", 종목코드, 종목명, 자동매도수량, 가능수량); break; }
+                                            if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; stockDataGridView["잔고_구분", row].Value = "이익청산"; insertAutoDataGridView("매도주문(트레일링손실스탑)", 종목코드, 종목명, 자동매도가, 가능수량); break; }
                                             else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "자동주문 매도주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); break; }
                                         }
                                         else if (수익률 < 목표수익율손실)
@@ -209,8 +209,8 @@ namespace TelviDex
                                         // stop.
                                         if (수익률 < 스탑기준율)
                                         {
-                                            int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도수량, 매도가격유형, "");
-                                            if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; stockDataGridView["잔고_구분", row].Value = "이익청산"; insertAutoDataGridView("매도주문(트레일링스탑)", 종목코드, 종목명, 자동매도수량, 가능수량); break; }
+                                            int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도가, 매도가격유형, "");
+                                            if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; stockDataGridView["잔고_구분", row].Value = "이익청산"; insertAutoDataGridView("매도주문(트레일링스탑)", 종목코드, 종목명, 자동매도가, 가능수량); break; }
                                             else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "자동주문 매도주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); }
                                         }
                                         else if (수익률 > 목표수익율)
@@ -243,8 +243,8 @@ namespace TelviDex
                                     // take-profit rate.
                                     if (수익률 >= 이익수익율)
                                     {
-                                        int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도수량, 매도가격유형, "");
-                                        if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; insertAutoDataGridView("매도주문(이익실현)", 종목코드, 종목명, 자동매도수량, 가능수량); break; }
+                                        int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도가, 매도가격유형, "");
+                                        if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; insertAutoDataGridView("매도주문(이익실현)", 종목코드, 종목명, 자동매도가, 가능수량); break; }
                                         else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "자동주문 매도주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); }
                                     }
                                 }
@@ -255,8 +255,8 @@ namespace TelviDex
                                     double 이익수익율 = (double)waterProfitNumericUpDown.Value;
                                     if (수익률 >= 이익수익율)
                                     {
-                                        int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도수량, 매도가격유형, "");
-                                        if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; insertAutoDataGridView("매도주문(분할매수이익실현)", 종목코드, 종목명, 자동매도수량, 가능수량); break; }
+                                        int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도가, 매도가격유형, "");
+                                        if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; insertAutoDataGridView("매도주문(분할매수이익실현)", 종목코드, 종목명, 자동매도가, 가능수량); break; }
                                         else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "자동주문 매도주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); }
                                     }
                                 }
@@ -279,8 +279,8 @@ namespace TelviDex
                                     if (divideResetSellCheckBox.Checked && 가능수량 > 0 && 분할횟수 > 0 && 수익률 < 초기분할매도)
                                     {
                                         stockDataGridView["잔고_가능수량", row].Value = "0";
-                                        insertAutoDataGridView("매도주문(분할매도이익실현)", 종목코드, 종목명, 자동매도수량, 가능수량);
-                                        int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도수량, 매도가격유형, "");
+                                        insertAutoDataGridView("매도주문(분할매도이익실현)", 종목코드, 종목명, 자동매도가, 가능수량);
+                                        int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도가, 매도가격유형, "");
                                         if (매도결과 != 0) { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "자동주문 매도주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); }
                                         break;
                                     }
@@ -312,7 +312,7 @@ namespace TelviDex
                                             // a staged sale adds the code to that same list, so at
                                             // most one such order per code until the list is
                                             // cleared.
-                                            for (int l = 0; l < buyWaterItemList.Count; l++) { if (종목코드.Equals(buyWaterItemList[l].itemCode)) { 분할매도대기아님 = false; break; } }
+                                            for (int i = 0; i < buyWaterItemList.Count; i++) { if (종목코드.Equals(buyWaterItemList[i].itemCode)) { 분할매도대기아님 = false; break; } }
                                             if (분할매도수량 > 0 && 분할매도대기아님)
                                             {
                                                 // The stage quantity is capped at what is currently
@@ -323,16 +323,16 @@ namespace TelviDex
                                                 stockDataGridView["잔고_구분", row].Value = "매도이익";
                                                 stockDataGridView["잔고_구분", row].Style.BackColor = Color.Yellow;
                                                 stockDataGridView["잔고_분할매도횟수", row].Value = 분할매도횟수.ToString();
-                                                OrderModel om2 = Common.orderList.Find(o => o.종목코드.Equals(종목코드));
-                                                if (om2 != null) { om2.구분 = "분할매도이익"; om2.분할매도횟수 = 분할매도횟수.ToString(); om2.매매가능수량 = (가능수량 - 분할매도수량).ToString(); }
+                                                OrderModel om = Common.orderList.Find(o => o.종목코드.Equals(종목코드));
+                                                if (om != null) { om.구분 = "분할매도이익"; om.분할매도횟수 = 분할매도횟수.ToString(); om.매매가능수량 = (가능수량 - 분할매도수량).ToString(); }
                                                 // State is saved before the order is sent, so a
                                                 // failed order still leaves the stage count
                                                 // advanced.
                                                 saveOrder();
-                                                int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 분할매도수량, 자동매도수량, 매도가격유형, "");
+                                                int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 분할매도수량, 자동매도가, 매도가격유형, "");
                                                 // The label is read back just after being set to
                                                 // "매도이익", so it is always replaced by "분할익절" here.
-                                                if (매도결과 == 0) { string 구분 = stockDataGridView["잔고_구분", row].Value.ToString(); stockDataGridView["잔고_가능수량", row].Value = String.Format("{0:N0}", 가능수량 - 분할매도수량); if (!"트레일링".Equals(구분)) { stockDataGridView["잔고_구분", row].Value = "분할익절"; stockDataGridView["잔고_구분", row].Style.BackColor = Color.Aqua; } saveOrder(); insertAutoDataGridView("매도주문(분할매도이익" + 분할매도횟수.ToString() + ")", 종목코드, 종목명, 자동매도수량, 분할매도수량); break; }
+                                                if (매도결과 == 0) { string 구분 = stockDataGridView["잔고_구분", row].Value.ToString(); stockDataGridView["잔고_가능수량", row].Value = String.Format("{0:N0}", 가능수량 - 분할매도수량); if (!"트레일링".Equals(구분)) { stockDataGridView["잔고_구분", row].Value = "분할익절"; stockDataGridView["잔고_구분", row].Style.BackColor = Color.Aqua; } saveOrder(); insertAutoDataGridView("매도주문(분할매도이익" + 분할매도횟수.ToString() + ")", 종목코드, 종목명, 자동매도가, 분할매도수량); break; }
                                                 else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "자동주문 매도주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); break; }
                                             }
                                         }
@@ -373,7 +373,7 @@ namespace TelviDex
                                             // Loss stages are deduplicated through
                                             // divideLossItemList, separate from the list used by
                                             // the profit stages and buys.
-                                            for (int xx = 0; xx < divideLossItemList.Count; xx++) { if (종목코드.Equals(divideLossItemList[xx].itemCode)) { 분할매도대기아님 = false; break; } }
+                                            for (int i = 0; i < divideLossItemList.Count; i++) { if (종목코드.Equals(divideLossItemList[i].itemCode)) { 분할매도대기아님 = false; break; } }
                                             if (분할매도수량 > 0 && 분할매도대기아님)
                                             {
                                                 if (가능수량 < 분할매도수량) 분할매도수량 = 가능수량;
@@ -382,11 +382,11 @@ namespace TelviDex
                                                 stockDataGridView["잔고_구분", row].Value = "분할매도손실";
                                                 stockDataGridView["잔고_구분", row].Style.BackColor = Color.LightCoral;
                                                 stockDataGridView["잔고_분할매도횟수손실", row].Value = 분할횟수손실.ToString();
-                                                OrderModel om3 = Common.orderList.Find(o => o.종목코드.Equals(종목코드));
-                                                if (om3 != null) { om3.구분 = "분할매도손실"; om3.분할매도횟수손실 = 분할횟수손실.ToString(); om3.매매가능수량 = (가능수량 - 분할매도수량).ToString(); }
+                                                OrderModel om = Common.orderList.Find(o => o.종목코드.Equals(종목코드));
+                                                if (om != null) { om.구분 = "분할매도손실"; om.분할매도횟수손실 = 분할횟수손실.ToString(); om.매매가능수량 = (가능수량 - 분할매도수량).ToString(); }
                                                 saveOrder();
-                                                int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 분할매도수량, 자동매도수량, 매도가격유형, "");
-                                                if (매도결과 == 0) insertAutoDataGridView("매도주문(분할매도손실" + 분할횟수손실.ToString() + ")", 종목코드, 종목명, 자동매도수량, 분할매도수량);
+                                                int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 분할매도수량, 자동매도가, 매도가격유형, "");
+                                                if (매도결과 == 0) insertAutoDataGridView("매도주문(분할매도손실" + 분할횟수손실.ToString() + ")", 종목코드, 종목명, 자동매도가, 분할매도수량);
                                                 else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "자동주문 매도주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); }
                                             }
                                         }
@@ -401,8 +401,8 @@ namespace TelviDex
                                     // rate and ends the scan on success.
                                     if (수익률 <= 손실수익율)
                                     {
-                                        int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도수량, 매도가격유형, "");
-                                        if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; insertAutoDataGridView("매도주문(손실제한)", 종목코드, 종목명, 자동매도수량, 가능수량); break; }
+                                        int 매도결과 = openApi.SendOrder("매도주문", 매도계좌, 2, 종목코드, 가능수량, 자동매도가, 매도가격유형, "");
+                                        if (매도결과 == 0) { stockDataGridView["잔고_가능수량", row].Value = "0"; insertAutoDataGridView("매도주문(손실제한)", 종목코드, 종목명, 자동매도가, 가능수량); break; }
                                         else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "매도주문(손실제한)이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[매도주문(손실제한) 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); }
                                     }
                                 }
@@ -421,44 +421,44 @@ namespace TelviDex
                             // averaging down.
                             if (divideNoBuyCheckBox.Checked && 분할매도횟수 > 0) 분할매도대기아님 = false;
 
-                            double 매수수익율 = 0, 매수수량 = 0;
+                            double 매수수익율 = 0, 매수금액 = 0;
                             // Stage N applies only when the buy count equals N-1; the count
                             // setting is treated as an amount of money and divided by price below,
                             // and percent mode takes that share of the purchase amount.
-                            if (waterCheckBox1.Checked && 분할매수횟수 == 0) { 매수수익율 = (double)waterRateNumericUpDown1.Value; 매수수량 = (int)waterCountNumericUpDown1.Value; if (waterRadioButton1.Checked) 매수수량 = (int)(매입금액 * ((int)waterPercentNumericUpDown1.Value * 0.01)); }
-                            else if (waterCheckBox2.Checked && 분할매수횟수 == 1) { 매수수익율 = (double)waterRateNumericUpDown2.Value; 매수수량 = (int)waterCountNumericUpDown2.Value; if (waterRadioButton1.Checked) 매수수량 = (int)(매입금액 * ((int)waterPercentNumericUpDown2.Value * 0.01)); }
-                            else if (waterCheckBox3.Checked && 분할매수횟수 == 2) { 매수수익율 = (double)waterRateNumericUpDown3.Value; 매수수량 = (int)waterCountNumericUpDown3.Value; if (waterRadioButton1.Checked) 매수수량 = (int)(매입금액 * ((int)waterPercentNumericUpDown3.Value * 0.01)); }
-                            else if (waterCheckBox4.Checked && 분할매수횟수 == 3) { 매수수익율 = (double)waterRateNumericUpDown4.Value; 매수수량 = (int)waterCountNumericUpDown4.Value; if (waterRadioButton1.Checked) 매수수량 = (int)(매입금액 * ((int)waterPercentNumericUpDown4.Value * 0.01)); }
-                            else if (waterCheckBox5.Checked && 분할매수횟수 == 4) { 매수수익율 = (double)waterRateNumericUpDown5.Value; 매수수량 = (int)waterCountNumericUpDown5.Value; if (waterRadioButton1.Checked) 매수수량 = (int)(매입금액 * ((int)waterPercentNumericUpDown5.Value * 0.01)); }
+                            if (waterCheckBox1.Checked && 분할매수횟수 == 0) { 매수수익율 = (double)waterRateNumericUpDown1.Value; 매수금액 = (int)waterCountNumericUpDown1.Value; if (waterRadioButton1.Checked) 매수금액 = (int)(매입금액 * ((int)waterPercentNumericUpDown1.Value * 0.01)); }
+                            else if (waterCheckBox2.Checked && 분할매수횟수 == 1) { 매수수익율 = (double)waterRateNumericUpDown2.Value; 매수금액 = (int)waterCountNumericUpDown2.Value; if (waterRadioButton1.Checked) 매수금액 = (int)(매입금액 * ((int)waterPercentNumericUpDown2.Value * 0.01)); }
+                            else if (waterCheckBox3.Checked && 분할매수횟수 == 2) { 매수수익율 = (double)waterRateNumericUpDown3.Value; 매수금액 = (int)waterCountNumericUpDown3.Value; if (waterRadioButton1.Checked) 매수금액 = (int)(매입금액 * ((int)waterPercentNumericUpDown3.Value * 0.01)); }
+                            else if (waterCheckBox4.Checked && 분할매수횟수 == 3) { 매수수익율 = (double)waterRateNumericUpDown4.Value; 매수금액 = (int)waterCountNumericUpDown4.Value; if (waterRadioButton1.Checked) 매수금액 = (int)(매입금액 * ((int)waterPercentNumericUpDown4.Value * 0.01)); }
+                            else if (waterCheckBox5.Checked && 분할매수횟수 == 4) { 매수수익율 = (double)waterRateNumericUpDown5.Value; 매수금액 = (int)waterCountNumericUpDown5.Value; if (waterRadioButton1.Checked) 매수금액 = (int)(매입금액 * ((int)waterPercentNumericUpDown5.Value * 0.01)); }
 
                             // A code already in buyWaterItemList, from a pending buy or a staged
                             // sale, blocks another buy.
                             for (int i = 0; i < buyWaterItemList.Count; i++) { if (종목코드.Equals(buyWaterItemList[i].itemCode)) { 분할매도대기아님 = false; break; } }
 
-                            if (분할매도대기아님 && 수익률 <= 매수수익율 && 매수수량 > 0 && isTrading)
+                            if (분할매도대기아님 && 수익률 <= 매수수익율 && 매수금액 > 0 && isTrading)
                             {
                                 string 계좌 = accountLabel.Text;
                                 string 매수가격유형 = optionBuyComboBox.Text.Substring(0, 2);
                                 int 물타기매수가 = 현재가;
                                 // The buy amount is turned into shares by integer division; an
                                 // amount under one share's price gives 0 and nothing is sent.
-                                int 매수수량3 = (int)(매수수량 / 현재가);
+                                int 매수수량 = (int)(매수금액 / 현재가);
 
-                                if (매수수량3 > 0)
+                                if (매수수량 > 0)
                                 {
                                     if ("03".Equals(매수가격유형)) 물타기매수가 = 0;
                                     else if ("00".Equals(매수가격유형)) 물타기매수가 = getLimitOrderPrice(종목코드, 물타기매수가, (int)buyHogaNumericUpDown.Value);
 
-                                    int 매도결과 = openApi.SendOrder("주식주문", 계좌, 1, 종목코드, 매수수량3, 물타기매수가, 매수가격유형, "");
-                                    if (매도결과 == 0)
+                                    int 매수결과 = openApi.SendOrder("주식주문", 계좌, 1, 종목코드, 매수수량, 물타기매수가, 매수가격유형, "");
+                                    if (매수결과 == 0)
                                     {
                                         분할매수횟수++;
                                         stockDataGridView["잔고_구분", row].Value = "분할매수";
                                         stockDataGridView["잔고_분할매수횟수", row].Value = 분할매수횟수.ToString();
                                         stockDataGridView["잔고_구분", row].Style.BackColor = Color.Yellow;
-                                        insertAutoDataGridView("매수주문(" + 매수수익율.ToString() + "%분할)", 종목코드, 종목명, 물타기매수가, 매수수량3);
+                                        insertAutoDataGridView("매수주문(" + 매수수익율.ToString() + "%분할)", 종목코드, 종목명, 물타기매수가, 매수수량);
                                     }
-                                    else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "분할매수 매수주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[분할매수 매수요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); }
+                                    else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "분할매수 매수주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[분할매수 매수요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매수결과.ToString() + "]"); }
 
                                     // The code is listed whether the order succeeded or failed, so
                                     // a failed buy still blocks further buys for that code.
@@ -473,42 +473,42 @@ namespace TelviDex
                         {
                             if (매수제외) break;
                             bool 분할매도대기아님 = true;
-                            double 매수수익율 = 0, 매수수량 = 0;
+                            double 매수수익율 = 0, 매수금액 = 0;
                             // Averaging up uses its own stage count, 분할매수횟수이익, so its stages
                             // advance independently of averaging down.
-                            if (fireCheckBox1.Checked && 분할매수횟수이익 == 0) { 매수수익율 = (double)fireRateNumericUpDown1.Value; 매수수량 = (int)fireCountNumericUpDown1.Value; if (fireRadioButton1.Checked) 매수수량 = (int)(매입금액 * ((int)firePercentNumericUpDown1.Value * 0.01)); }
-                            else if (fireCheckBox2.Checked && 분할매수횟수이익 == 1) { 매수수익율 = (double)fireRateNumericUpDown2.Value; 매수수량 = (int)fireCountNumericUpDown2.Value; if (fireRadioButton1.Checked) 매수수량 = (int)(매입금액 * ((int)firePercentNumericUpDown2.Value * 0.01)); }
-                            else if (fireCheckBox3.Checked && 분할매수횟수이익 == 2) { 매수수익율 = (double)fireRateNumericUpDown3.Value; 매수수량 = (int)fireCountNumericUpDown3.Value; if (fireRadioButton1.Checked) 매수수량 = (int)(매입금액 * ((int)firePercentNumericUpDown3.Value * 0.01)); }
-                            else if (fireCheckBox4.Checked && 분할매수횟수이익 == 3) { 매수수익율 = (double)fireRateNumericUpDown4.Value; 매수수량 = (int)fireCountNumericUpDown4.Value; if (fireRadioButton1.Checked) 매수수량 = (int)(매입금액 * ((int)firePercentNumericUpDown4.Value * 0.01)); }
-                            else if (fireCheckBox5.Checked && 분할매수횟수이익 == 4) { 매수수익율 = (double)fireRateNumericUpDown5.Value; 매수수량 = (int)fireCountNumericUpDown5.Value; if (fireRadioButton1.Checked) 매수수량 = (int)(매입금액 * ((int)firePercentNumericUpDown5.Value * 0.01)); }
+                            if (fireCheckBox1.Checked && 분할매수횟수이익 == 0) { 매수수익율 = (double)fireRateNumericUpDown1.Value; 매수금액 = (int)fireCountNumericUpDown1.Value; if (fireRadioButton1.Checked) 매수금액 = (int)(매입금액 * ((int)firePercentNumericUpDown1.Value * 0.01)); }
+                            else if (fireCheckBox2.Checked && 분할매수횟수이익 == 1) { 매수수익율 = (double)fireRateNumericUpDown2.Value; 매수금액 = (int)fireCountNumericUpDown2.Value; if (fireRadioButton1.Checked) 매수금액 = (int)(매입금액 * ((int)firePercentNumericUpDown2.Value * 0.01)); }
+                            else if (fireCheckBox3.Checked && 분할매수횟수이익 == 2) { 매수수익율 = (double)fireRateNumericUpDown3.Value; 매수금액 = (int)fireCountNumericUpDown3.Value; if (fireRadioButton1.Checked) 매수금액 = (int)(매입금액 * ((int)firePercentNumericUpDown3.Value * 0.01)); }
+                            else if (fireCheckBox4.Checked && 분할매수횟수이익 == 3) { 매수수익율 = (double)fireRateNumericUpDown4.Value; 매수금액 = (int)fireCountNumericUpDown4.Value; if (fireRadioButton1.Checked) 매수금액 = (int)(매입금액 * ((int)firePercentNumericUpDown4.Value * 0.01)); }
+                            else if (fireCheckBox5.Checked && 분할매수횟수이익 == 4) { 매수수익율 = (double)fireRateNumericUpDown5.Value; 매수금액 = (int)fireCountNumericUpDown5.Value; if (fireRadioButton1.Checked) 매수금액 = (int)(매입금액 * ((int)firePercentNumericUpDown5.Value * 0.01)); }
 
                             for (int i = 0; i < buyFireItemList.Count; i++) { if (종목코드.Equals(buyFireItemList[i].itemCode)) { 분할매도대기아님 = false; break; } }
 
                             // Buys when the yield is at or above the stage rate; with no stage
                             // enabled the rate stays 0, but the amount also stays 0, so nothing is
                             // bought.
-                            if (분할매도대기아님 && 수익률 >= 매수수익율 && 매수수량 > 0 && isTrading)
+                            if (분할매도대기아님 && 수익률 >= 매수수익율 && 매수금액 > 0 && isTrading)
                             {
                                 string 계좌 = accountLabel.Text;
-                                string 매수가격유형2 = optionBuyComboBox.Text.Substring(0, 2);
+                                string 매수가격유형 = optionBuyComboBox.Text.Substring(0, 2);
                                 int 불타기매수가 = 현재가;
-                                int 매수수량3 = (int)(매수수량 / 현재가);
+                                int 매수수량 = (int)(매수금액 / 현재가);
 
-                                if (매수수량3 > 0)
+                                if (매수수량 > 0)
                                 {
-                                    if ("03".Equals(매수가격유형2)) 불타기매수가 = 0;
-                                    else if ("00".Equals(매수가격유형2)) 불타기매수가 = getLimitOrderPrice(종목코드, 불타기매수가, (int)buyHogaNumericUpDown.Value);
+                                    if ("03".Equals(매수가격유형)) 불타기매수가 = 0;
+                                    else if ("00".Equals(매수가격유형)) 불타기매수가 = getLimitOrderPrice(종목코드, 불타기매수가, (int)buyHogaNumericUpDown.Value);
 
-                                    int 매도결과 = openApi.SendOrder("주식주문", 계좌, 1, 종목코드, 매수수량3, 불타기매수가, 매수가격유형2, "");
-                                    if (매도결과 == 0)
+                                    int 매수결과 = openApi.SendOrder("주식주문", 계좌, 1, 종목코드, 매수수량, 불타기매수가, 매수가격유형, "");
+                                    if (매수결과 == 0)
                                     {
                                         분할매수횟수이익++;
                                         stockDataGridView["잔고_구분", row].Value = "분할매수";
                                         stockDataGridView["잔고_분할매수횟수이익", row].Value = 분할매수횟수이익.ToString();
                                         stockDataGridView["잔고_구분", row].Style.BackColor = Color.Yellow;
-                                        insertAutoDataGridView("매수주문(" + 매수수익율.ToString() + "%분할)", 종목코드, 종목명, 불타기매수가, 매수수량3);
+                                        insertAutoDataGridView("매수주문(" + 매수수익율.ToString() + "%분할)", 종목코드, 종목명, 불타기매수가, 매수수량);
                                     }
-                                    else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "분할매수 매수주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[분할매수 매수요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매도결과.ToString() + "]"); }
+                                    else { CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------"); CommonFunction.WriteMessage(messagTextBox, "분할매수 매수주문이 실패하였습니다."); CommonFunction.WriteMessage(messagTextBox, "[분할매수 매수요청 실패][" + 종목코드 + "][" + 종목명 + "][" + 매수결과.ToString() + "]"); }
 
                                     // Averaging-up buys are tracked in buyFireItemList, so they do
                                     // not block averaging down or staged sales.
