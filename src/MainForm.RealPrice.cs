@@ -10,7 +10,7 @@ namespace TelviDex
 {
     public partial class MainForm : Form
     {
-        #region [ WS02 실시간 시세 수신 ]
+        #region [ 실시간 시세 수신 ]
 
         /// <summary>
         /// WebSocket 실시간 시세 수신 핸들러
