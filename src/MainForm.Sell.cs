@@ -691,7 +691,7 @@ namespace TelviDex
                 // Daily rate is the evaluated profit over the invested total as a percentage;
                 // 50,000 on 1,000,000 gives 5.00. It is skipped when the invested total is zero or
                 // less, to avoid dividing by zero.
-                totalRate = ((double)amountSum / (double)inputTotalAmount) * 100;
+                totalRate = ((double)amountSum / inputTotalAmount) * 100;
                 amountLabel5.Text = string.Format("{0:F2}", totalRate);
 
                 if (totalRate >= 0) amountLabel5.ForeColor = Color.Red;
@@ -705,7 +705,7 @@ namespace TelviDex
             // The limit checks compare against unrealised profit plus the amount in amountLabel6,
             // so both parts count toward the daily limit.
             amountTotalRate = amountSum + realTotalAmount;
-            totalAmountLabel.Text = string.Format("{0:N0}", amountTotalRate).ToString().Trim();
+            totalAmountLabel.Text = string.Format("{0:N0}", amountTotalRate).Trim();
 
             //실제 예수금도 + 시
             if (realTotalAmount >= 0) amountLabel6.ForeColor = Color.Red;
