@@ -109,11 +109,9 @@ namespace TelviDex
             {
                 // Only the time part of the pickers matters; the fixed date just carries the 09:00
                 // to 20:00 window.
-                DateTime dt = new DateTime(2010, 1, 1, 9, 00, 00);
-                buyTimePicker1.Value = dt;
+                buyTimePicker1.Value = new DateTime(2010, 1, 1, 9, 00, 00);
 
-                DateTime dt2 = new DateTime(2010, 1, 1, 20, 00, 00);
-                buyTimePicker2.Value = dt2;
+                buyTimePicker2.Value = new DateTime(2010, 1, 1, 20, 00, 00);
 
                 buyTimePicker1.Enabled = false;
                 buyTimePicker2.Enabled = false;
@@ -627,11 +625,10 @@ namespace TelviDex
                 string stockCode = stockDataGridView["잔고_종목코드", i].Value.ToString();
                 string stockName = stockDataGridView["잔고_종목명", i].Value.ToString();
                 int allQty = ToInt(stockDataGridView["잔고_가능수량", i].Value);
-                int oriPrice = ToInt(stockDataGridView["잔고_현재가", i].Value);
+                int nPrice = ToInt(stockDataGridView["잔고_현재가", i].Value);
                 // Integer division rounds down, so an odd holding keeps the extra share and a
                 // holding of 1 sends a zero-quantity order.
                 int nQty = allQty / 2; // 2로 나눈 몫
-                int nPrice = oriPrice;
 
                 string sHogaGb = optionSellComboBox.Text.Substring(0, 2);
 
