@@ -319,9 +319,9 @@ namespace TelviDex
 
 
 
-            using (ImportConfigForm externalTradeForm = new ImportConfigForm(this))
+            using (ImportConfigForm importConfigForm = new ImportConfigForm(this))
             {
-                externalTradeForm.ShowDialog(this);
+                importConfigForm.ShowDialog(this);
             }
             return;
         }
@@ -331,10 +331,10 @@ namespace TelviDex
             try
             {
                 // 망고스케줄 프로그램이 실행중이면 강종하기..
-                Process[] oProcess1 = Process.GetProcessesByName("MangoSchedule");
+                Process[] scheduleProcesses = Process.GetProcessesByName("MangoSchedule");
                 // An instance that is already running is force-killed and given a second to exit
                 // before a fresh one is started from the program folder.
-                if (oProcess1.Length > 0)
+                if (scheduleProcesses.Length > 0)
                 {
                     Process.Start("taskkill", "/F /IM " + Constants.MANGO_SCHEDULE_PROGRAM_NAME);
                     Thread.Sleep(1000);
@@ -677,7 +677,7 @@ namespace TelviDex
             }
             amountLabel3.Text = string.Format("{0:N0}", amountSum);
 
-            long amountTotalRate;
+            long totalAmount;
             double totalRate;
             long realTotalAmount;
 
@@ -701,14 +701,14 @@ namespace TelviDex
 
             // The limit checks compare against unrealised profit plus the amount in amountLabel6,
             // so both parts count toward the daily limit.
-            amountTotalRate = amountSum + realTotalAmount;
-            totalAmountLabel.Text = string.Format("{0:N0}", amountTotalRate).Trim();
+            totalAmount = amountSum + realTotalAmount;
+            totalAmountLabel.Text = string.Format("{0:N0}", totalAmount).Trim();
 
             //실제 예수금도 + 시
             if (realTotalAmount >= 0) amountLabel6.ForeColor = Color.Red;
             else amountLabel6.ForeColor = Color.Blue;
             //총합
-            if (amountTotalRate >= 0) totalAmountLabel.ForeColor = Color.Red;
+            if (totalAmount >= 0) totalAmountLabel.ForeColor = Color.Red;
             else totalAmountLabel.ForeColor = Color.Blue;
 
             if (isTrading)
@@ -718,7 +718,7 @@ namespace TelviDex
                     // isProfitSell is cleared before selling so that the next refresh does not
                     // trigger the same liquidation again; the loss check below tests the same
                     // flag, so only one of the two can fire per day.
-                    if (stockDataGridView.Rows.Count != 0 && (long)profitSellnumericUpDown.Value <= amountTotalRate)
+                    if (stockDataGridView.Rows.Count != 0 && (long)profitSellnumericUpDown.Value <= totalAmount)
                     {
                         isProfitSell = false;
                         allSellStock("당일이익청산");
@@ -735,7 +735,7 @@ namespace TelviDex
                 {
                     // The loss limit triggers when the combined total is at or below the set
                     // value, so it is expected to be a negative number.
-                    if (stockDataGridView.Rows.Count != 0 && (long)lossSellnumericUpDown.Value >= amountTotalRate)
+                    if (stockDataGridView.Rows.Count != 0 && (long)lossSellnumericUpDown.Value >= totalAmount)
                     {
                         isProfitSell = false;
 
