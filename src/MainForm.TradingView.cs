@@ -732,7 +732,7 @@ namespace TelviDex
                 onceRateAmountNumericUpDown.Enabled = false;
 
                 long tByJumunUkJungAmt = (long)onceAmountNumericUpDown.Value;
-                onceAmountLabel.Text = string.Format("{0:N0}", tByJumunUkJungAmt).ToString().Trim();
+                onceAmountLabel.Text = string.Format("{0:N0}", tByJumunUkJungAmt).Trim();
             }
             else if (buyTypeRadioButton2.Checked)
             {
@@ -745,7 +745,7 @@ namespace TelviDex
                 // 2,000,000.
                 int orderAmount = (int)(orderAmount1 * (rate * 0.01));
 
-                onceAmountLabel.Text = string.Format("{0:N0}", orderAmount).ToString().Trim();
+                onceAmountLabel.Text = string.Format("{0:N0}", orderAmount).Trim();
             }
         }
 
