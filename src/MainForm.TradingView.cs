@@ -731,8 +731,7 @@ namespace TelviDex
                 onceAmountNumericUpDown.Enabled = true;
                 onceRateAmountNumericUpDown.Enabled = false;
 
-                long tByJumunUkJungAmt = (long)onceAmountNumericUpDown.Value;
-                onceAmountLabel.Text = string.Format("{0:N0}", tByJumunUkJungAmt).Trim();
+                onceAmountLabel.Text = string.Format("{0:N0}", (long)onceAmountNumericUpDown.Value).Trim();
             }
             else if (buyTypeRadioButton2.Checked)
             {
