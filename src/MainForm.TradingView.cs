@@ -238,12 +238,12 @@ namespace TelviDex
             string sAccNo;
             string sCode;
             string skind;
-            int sPrice;
+            int nPrice;
             try
             {
                 sCode = wsData.ticker;
                 string sItemName = string.IsNullOrEmpty(wsData.tickername) ? sCode : wsData.tickername;
-                sPrice = getTradingViewPrice(wsData);
+                nPrice = getTradingViewPrice(wsData);
 
                 int nStartTime = int.Parse(buyTimePicker1.Value.ToString("HHmm"));
                 int nEndTime = int.Parse(buyTimePicker2.Value.ToString("HHmm"));
@@ -348,19 +348,19 @@ namespace TelviDex
                     }
                 }
 
-                if (nBuyAmount <= 0 || sPrice <= 0)
+                if (nBuyAmount <= 0 || nPrice <= 0)
                 {
-                    writeBuySkip("트레이딩뷰", sCode, sItemName, "매수금액 또는 주문가격이 0 입니다.[매수금액:" + string.Format("{0:N0}", nBuyAmount) + "][주문가격:" + string.Format("{0:N0}", sPrice) + "]");
+                    writeBuySkip("트레이딩뷰", sCode, sItemName, "매수금액 또는 주문가격이 0 입니다.[매수금액:" + string.Format("{0:N0}", nBuyAmount) + "][주문가격:" + string.Format("{0:N0}", nPrice) + "]");
                     return 1;
                 }
 
                 // Quantity is whole shares from integer division: 1,000,000 at a price of 71,451
                 // gives 13 shares. With the one-share option the amount is ignored and 1 share is
                 // ordered.
-                int nQty = oneBuyCheckBox.Checked ? 1 : nBuyAmount / sPrice;
+                int nQty = oneBuyCheckBox.Checked ? 1 : nBuyAmount / nPrice;
                 if (nQty <= 0)
                 {
-                    writeBuySkip("트레이딩뷰", sCode, sItemName, "매수금액이 주문가격보다 작아 주문하지 않습니다.[매수금액:" + string.Format("{0:N0}", nBuyAmount) + "][주문가격:" + string.Format("{0:N0}", sPrice) + "]");
+                    writeBuySkip("트레이딩뷰", sCode, sItemName, "매수금액이 주문가격보다 작아 주문하지 않습니다.[매수금액:" + string.Format("{0:N0}", nBuyAmount) + "][주문가격:" + string.Format("{0:N0}", nPrice) + "]");
                     return 1;
                 }
 
@@ -369,7 +369,7 @@ namespace TelviDex
                 // must be at least two characters long, or Substring throws and the catch reports
                 // it.
                 skind = optionBuyComboBox.Text.Substring(0, 2);
-                int orderPrice = sPrice;
+                int orderPrice = nPrice;
 
                 // For type "03" the price is sent as 0; for "00" it is adjusted by the configured
                 // tick offset. Any other code sends the signal price unchanged.
@@ -379,7 +379,7 @@ namespace TelviDex
                 }
                 else if ("00".Equals(skind))
                 {
-                    orderPrice = getLimitOrderPrice(sCode, sPrice, (int)buyHogaNumericUpDown.Value); // 트레이딩뷰 호가 보정 지정가 주문
+                    orderPrice = getLimitOrderPrice(sCode, nPrice, (int)buyHogaNumericUpDown.Value); // 트레이딩뷰 호가 보정 지정가 주문
                 }
 
                 // The quantity was worked out from the signal price, not from the adjusted order
@@ -738,11 +738,11 @@ namespace TelviDex
                 onceAmountNumericUpDown.Enabled = false;
                 onceRateAmountNumericUpDown.Enabled = true;
 
-                int orderAmount1 = ToInt(amountLabel4.Text);
+                int assetAmount = ToInt(amountLabel4.Text);
                 int rate = (int)onceRateAmountNumericUpDown.Value;
                 // The rate is a percentage of the amount in amountLabel4: 10,000,000 at 20 gives
                 // 2,000,000.
-                int orderAmount = (int)(orderAmount1 * (rate * 0.01));
+                int orderAmount = (int)(assetAmount * (rate * 0.01));
 
                 onceAmountLabel.Text = string.Format("{0:N0}", orderAmount).Trim();
             }
