@@ -160,7 +160,7 @@ namespace TelviDex
             // With delayed buy checked, a "_DLY" suffix is stripped before comparing, so "KRX_DLY"
             // is accepted; unchecked, only an exact "KRX" passes. The exchange was upper-cased
             // above, so "krx" also matches.
-            if (!(delayBuyCheckBox.Checked ? wsData.exchange.Replace("_DLY", "") : wsData.exchange).Equals("KRX"))
+            if (!(delayBuyCheckBox.Checked ? wsData.exchange.Replace("_DLY", "") : wsData.exchange).Equals(Constants.MANGO_EXCHANGE))
             {
                 CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
                 CommonFunction.WriteMessage(messagTextBox, "[트레이딩뷰 주문] 지원하지 않는 거래소입니다: " + wsData.exchange);
@@ -690,7 +690,7 @@ namespace TelviDex
             {
                 HttpContent sendData = new FormUrlEncodedContent(new List<KeyValuePair<string, string>>() {
                 new KeyValuePair<string, string>("programId", Constants.PROGRAM_ID),
-                new KeyValuePair<string, string>("appVersion", "1.0.6"),
+                new KeyValuePair<string, string>("appVersion", Constants.APP_VERSION),
                 new KeyValuePair<string, string>("appType", "WINDOW")
                 });
 
