@@ -109,11 +109,9 @@ namespace TelviDex
             {
                 // Only the time part of the pickers matters; the fixed date just carries the 09:00
                 // to 20:00 window.
-                DateTime dt = new DateTime(2010, 1, 1, 9, 00, 00);
-                buyTimePicker1.Value = dt;
+                buyTimePicker1.Value = new DateTime(2010, 1, 1, 9, 00, 00);
 
-                DateTime dt2 = new DateTime(2010, 1, 1, 20, 00, 00);
-                buyTimePicker2.Value = dt2;
+                buyTimePicker2.Value = new DateTime(2010, 1, 1, 20, 00, 00);
 
                 buyTimePicker1.Enabled = false;
                 buyTimePicker2.Enabled = false;
@@ -321,9 +319,9 @@ namespace TelviDex
 
 
 
-            using (ImportConfigForm externalTradeForm = new ImportConfigForm(this))
+            using (ImportConfigForm importConfigForm = new ImportConfigForm(this))
             {
-                externalTradeForm.ShowDialog(this);
+                importConfigForm.ShowDialog(this);
             }
             return;
         }
@@ -333,10 +331,10 @@ namespace TelviDex
             try
             {
                 // 망고스케줄 프로그램이 실행중이면 강종하기..
-                Process[] oProcess1 = Process.GetProcessesByName("MangoSchedule");
+                Process[] scheduleProcesses = Process.GetProcessesByName("MangoSchedule");
                 // An instance that is already running is force-killed and given a second to exit
                 // before a fresh one is started from the program folder.
-                if (oProcess1.Length > 0)
+                if (scheduleProcesses.Length > 0)
                 {
                     Process.Start("taskkill", "/F /IM " + Constants.MANGO_SCHEDULE_PROGRAM_NAME);
                     Thread.Sleep(1000);
@@ -627,11 +625,10 @@ namespace TelviDex
                 string stockCode = stockDataGridView["잔고_종목코드", i].Value.ToString();
                 string stockName = stockDataGridView["잔고_종목명", i].Value.ToString();
                 int allQty = ToInt(stockDataGridView["잔고_가능수량", i].Value);
-                int oriPrice = ToInt(stockDataGridView["잔고_현재가", i].Value);
+                int nPrice = ToInt(stockDataGridView["잔고_현재가", i].Value);
                 // Integer division rounds down, so an odd holding keeps the extra share and a
                 // holding of 1 sends a zero-quantity order.
                 int nQty = allQty / 2; // 2로 나눈 몫
-                int nPrice = oriPrice;
 
                 string sHogaGb = optionSellComboBox.Text.Substring(0, 2);
 
@@ -680,7 +677,7 @@ namespace TelviDex
             }
             amountLabel3.Text = string.Format("{0:N0}", amountSum);
 
-            long amountTotalRate;
+            long totalAmount;
             double totalRate;
             long realTotalAmount;
 
@@ -691,7 +688,7 @@ namespace TelviDex
                 // Daily rate is the evaluated profit over the invested total as a percentage;
                 // 50,000 on 1,000,000 gives 5.00. It is skipped when the invested total is zero or
                 // less, to avoid dividing by zero.
-                totalRate = ((double)amountSum / (double)inputTotalAmount) * 100;
+                totalRate = ((double)amountSum / inputTotalAmount) * 100;
                 amountLabel5.Text = string.Format("{0:F2}", totalRate);
 
                 if (totalRate >= 0) amountLabel5.ForeColor = Color.Red;
@@ -704,14 +701,14 @@ namespace TelviDex
 
             // The limit checks compare against unrealised profit plus the amount in amountLabel6,
             // so both parts count toward the daily limit.
-            amountTotalRate = amountSum + realTotalAmount;
-            totalAmountLabel.Text = string.Format("{0:N0}", amountTotalRate).ToString().Trim();
+            totalAmount = amountSum + realTotalAmount;
+            totalAmountLabel.Text = string.Format("{0:N0}", totalAmount).Trim();
 
             //실제 예수금도 + 시
             if (realTotalAmount >= 0) amountLabel6.ForeColor = Color.Red;
             else amountLabel6.ForeColor = Color.Blue;
             //총합
-            if (amountTotalRate >= 0) totalAmountLabel.ForeColor = Color.Red;
+            if (totalAmount >= 0) totalAmountLabel.ForeColor = Color.Red;
             else totalAmountLabel.ForeColor = Color.Blue;
 
             if (isTrading)
@@ -721,7 +718,7 @@ namespace TelviDex
                     // isProfitSell is cleared before selling so that the next refresh does not
                     // trigger the same liquidation again; the loss check below tests the same
                     // flag, so only one of the two can fire per day.
-                    if (stockDataGridView.Rows.Count != 0 && (long)profitSellnumericUpDown.Value <= amountTotalRate)
+                    if (stockDataGridView.Rows.Count != 0 && (long)profitSellnumericUpDown.Value <= totalAmount)
                     {
                         isProfitSell = false;
                         allSellStock("당일이익청산");
@@ -738,7 +735,7 @@ namespace TelviDex
                 {
                     // The loss limit triggers when the combined total is at or below the set
                     // value, so it is expected to be a negative number.
-                    if (stockDataGridView.Rows.Count != 0 && (long)lossSellnumericUpDown.Value >= amountTotalRate)
+                    if (stockDataGridView.Rows.Count != 0 && (long)lossSellnumericUpDown.Value >= totalAmount)
                     {
                         isProfitSell = false;
 
