@@ -113,7 +113,7 @@ namespace TelviDex
             // 매수 목록에 해당 종목을 삭제한다.
             for (int i = buyItemList.Count - 1; i >= 0; i--)
             {
-                ItemInfo item = (ItemInfo)buyItemList[i];
+                ItemInfo item = buyItemList[i];
                 if (종목코드.Equals(item.itemCode))
                 {
                     Console.WriteLine("[removeBuyItemList 빼준다][" + 종목코드 + " 주문요청][" + 종목명 + "]");
@@ -434,7 +434,7 @@ namespace TelviDex
                     }
                     else
                     {
-                        nowPrice = int.Parse(value.ToString().Replace(",", ""));
+                        nowPrice = int.Parse(value.Replace(",", ""));
                     }
 
                     if ((this.allBuyItem1CheckBox.Checked == true && "포착".Equals(str검색식코드))
@@ -466,7 +466,7 @@ namespace TelviDex
                         {
                             for (int j = 0; j < buyItemList.Count; j++)
                             {
-                                ItemInfo item = (ItemInfo)buyItemList[j];
+                                ItemInfo item = buyItemList[j];
                                 if (stockCode.Equals(item.itemCode))
                                 {
                                     isNonBuy = false;
