@@ -87,8 +87,6 @@ namespace TelviDex
                     String nowPrice = outstandingDataGridView["미체결_주문가격", rowIndex].Value.ToString().Replace(",", "");
                     String orderNumber = outstandingDataGridView["미체결_주문번호", rowIndex].Value.ToString();
 
-                    string hogaType = this.optionBuyComboBox.Text.Substring(0, 2);
-
 
                     // Order type 3 cancels a buy. Quantity and price are 0 and the original order
                     // number identifies what is cancelled. The grid row is removed only when the
@@ -119,7 +117,6 @@ namespace TelviDex
                     String outstandingQty = outstandingDataGridView["미체결_미체결수량", rowIndex].Value.ToString().Replace(",", "");
                     String orderNumber = outstandingDataGridView["미체결_주문번호", rowIndex].Value.ToString();
 
-                    string hogaType = this.optionBuyComboBox.Text.Substring(0, 2);
                     String nowPrice = outstandingDataGridView["미체결_주문가격", rowIndex].Value.ToString().Replace(",", "");
                     CommonFunction.WriteMessage(this.messagTextBox, "[매도취소요청][" + stockCode + "][" + stockName + "]][" + stockQn + "]][" + orderNumber + "]");
 

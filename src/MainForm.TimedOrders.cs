@@ -196,12 +196,10 @@ namespace TelviDex
             // 시스템 클럭 표시
             var nowDateTime = DateTime.Now;
             string nowTime1 = nowDateTime.ToString("MM-dd(ddd) HH:mm:ss");
-            string nowTime2 = nowDateTime.ToString("HH:mm:ss");
             string nowTime3 = nowDateTime.ToString("HHmmss");
 
             timerLabel.Text = nowTime1;
             // 현재 시간을 여러가지 형태로 가공해 둔다.
-            string stringSellTime1 = allSellDateTimePicker.Value.ToString("HH") + allSellDateTimePicker.Value.ToString("mm") + "00";
             string stringSellTime2 = allSellDateTimePicker.Value.ToString("HH") + allSellDateTimePicker.Value.ToString("mm");
             string stringbuyTime = allBuyDateTimePicker.Value.ToString("HH") + allBuyDateTimePicker.Value.ToString("mm");
             string stringbuyTime2 = allBuy2DateTimePicker.Value.ToString("HH") + allBuy2DateTimePicker.Value.ToString("mm");
@@ -285,7 +283,6 @@ namespace TelviDex
                                 string sName = outstandingDataGridView["미체결_종목명", i].Value.ToString();
                                 string notTradeNumber = outstandingDataGridView["미체결_미체결수량", i].Value.ToString().Replace(",", "");
                                 string orgOrderNo = outstandingDataGridView["미체결_주문번호", i].Value.ToString();
-                                string hogaGb = this.optionBuyComboBox.Text.Substring(0, 2);
 
                                 // Order type 3 cancels the buy identified by orgOrderNo. Quantity
                                 // 0 and price 0 are passed as they stand.
@@ -340,7 +337,6 @@ namespace TelviDex
                                 string sName = outstandingDataGridView["미체결_종목명", i].Value.ToString();
                                 string notTradeNumber = outstandingDataGridView["미체결_미체결수량", i].Value.ToString().Replace(",", "");
                                 string orgOrderNo = outstandingDataGridView["미체결_주문번호", i].Value.ToString();
-                                string hogaGb = this.optionBuyComboBox.Text.Substring(0, 2);
 
                                 // Order type 4 cancels the sell identified by orgOrderNo. If the
                                 // direct option is on, the unfilled quantity is then re-sold at
@@ -808,7 +804,6 @@ namespace TelviDex
             {
                 // 매도제외 설정
                 int rowIndex = e.RowIndex;
-                string stockCode = stockDataGridView["잔고_종목코드", rowIndex].Value.ToString();
                 string stockName = stockDataGridView["잔고_종목명", rowIndex].Value.ToString();
                 bool sellExclude = Convert.ToBoolean(stockDataGridView["잔고_매도제외", rowIndex].Value);
 
@@ -823,7 +818,6 @@ namespace TelviDex
             {
                 // 매수제외 설정
                 int rowIndex = e.RowIndex;
-                string stockCode = stockDataGridView["잔고_종목코드", rowIndex].Value.ToString();
                 string stockName = stockDataGridView["잔고_종목명", rowIndex].Value.ToString();
                 bool buyExclude = Convert.ToBoolean(stockDataGridView["잔고_매수제외", rowIndex].Value);
 
