@@ -195,12 +195,12 @@ namespace TelviDex
         {
             // 시스템 클럭 표시
             var nowDateTime = DateTime.Now;
-            string nowTime1 = nowDateTime.ToString("MM-dd(ddd) HH:mm:ss");
-            string nowTime3 = nowDateTime.ToString("HHmmss");
+            string clockText = nowDateTime.ToString("MM-dd(ddd) HH:mm:ss");
+            string nowTimeHHmmss = nowDateTime.ToString("HHmmss");
 
-            timerLabel.Text = nowTime1;
+            timerLabel.Text = clockText;
             // 현재 시간을 여러가지 형태로 가공해 둔다.
-            string stringSellTime2 = allSellDateTimePicker.Value.ToString("HH") + allSellDateTimePicker.Value.ToString("mm");
+            string stringSellTime = allSellDateTimePicker.Value.ToString("HH") + allSellDateTimePicker.Value.ToString("mm");
             string stringbuyTime = allBuyDateTimePicker.Value.ToString("HH") + allBuyDateTimePicker.Value.ToString("mm");
             string stringbuyTime2 = allBuy2DateTimePicker.Value.ToString("HH") + allBuy2DateTimePicker.Value.ToString("mm");
             string nowTime = DateTime.Now.ToString("HHmm");
@@ -210,7 +210,7 @@ namespace TelviDex
             // roughly every third tick. If a tick is skipped, that slot is lost. The three account
             // requests go out only when isRequestAccount has been set elsewhere, and the flag is
             // cleared so they are sent once per slot.
-            if (int.Parse(nowTime3) % 3 == 0)
+            if (int.Parse(nowTimeHHmmss) % 3 == 0)
             {
                 isAccount = true;
                 isAccount2 = true;
@@ -231,7 +231,7 @@ namespace TelviDex
             }
 
             // 전체청산
-            if (allSellCheckBox.Checked == true && stringSellTime2.Equals(nowTime) && isTrading && isAllSell)
+            if (allSellCheckBox.Checked == true && stringSellTime.Equals(nowTime) && isTrading && isAllSell)
             {
                 // The flag is cleared before the sell starts. The sell time is compared only to
                 // the minute, so without this the sell would fire on every tick of that minute.
@@ -247,7 +247,7 @@ namespace TelviDex
             }
 
             //매수,매도 주문취소
-            if (int.Parse(nowTime3) % 2 == 0)
+            if (int.Parse(nowTimeHHmmss) % 2 == 0)
             {
                 for (int i = 0; i < outstandingDataGridView.RowCount; i++)
                 {
@@ -276,7 +276,7 @@ namespace TelviDex
                             // With an order at 09:30:15 and a 30 second wait, the deadline is
                             // 093045, so the cancel fires from 093046 on. If the wait crosses
                             // midnight, the deadline wraps to a small number like 000010.
-                            if (ToInt(nowTime3) > ToInt(stringDelayTime))
+                            if (ToInt(nowTimeHHmmss) > ToInt(stringDelayTime))
                             {
                                 string sAccNo = accountLabel.Text;
                                 string sCode = outstandingDataGridView["미체결_종목코드", i].Value.ToString();
@@ -327,10 +327,10 @@ namespace TelviDex
                             DateTime delayTime = orderTime.AddSeconds((double)sellWaitSecondNumericUpDown.Value);
                             String stringDelayTime = delayTime.ToString("HHmmss");
 
-                            Console.WriteLine("[nowTime2][" + nowTime3 + "]");
+                            Console.WriteLine("[nowTime2][" + nowTimeHHmmss + "]");
                             Console.WriteLine("[stringDelayTime][" + stringDelayTime + "]");
                             
-                            if (ToInt(nowTime3) > ToInt(stringDelayTime))
+                            if (ToInt(nowTimeHHmmss) > ToInt(stringDelayTime))
                             {
                                 string sAccNo = accountLabel.Text;
                                 string sCode = outstandingDataGridView["미체결_종목코드", i].Value.ToString();
@@ -411,7 +411,7 @@ namespace TelviDex
             {
                 string stockCode = this.conditionItemDataGridView["조건종목_종목코드", i].Value.ToString();
                 string stockName = this.conditionItemDataGridView["조건종목_종목명", i].Value.ToString();
-                string str검색식코드 = this.conditionItemDataGridView["조건종목_구분", i].Value.ToString();
+                string 구분 = this.conditionItemDataGridView["조건종목_구분", i].Value.ToString();
                 string 조건식명 = this.conditionItemDataGridView["조건종목_조건식", i].Value.ToString();
                 
                 // stockCount begins at the number of holding rows and grows by one with each order
@@ -433,18 +433,18 @@ namespace TelviDex
                         nowPrice = int.Parse(value.Replace(",", ""));
                     }
 
-                    if ((this.allBuyItem1CheckBox.Checked == true && "포착".Equals(str검색식코드))
-                        || (this.allBuyItem2CheckBox.Checked == true && "편입".Equals(str검색식코드))
-                        || (this.allBuyItem3CheckBox.Checked == true && "이탈".Equals(str검색식코드))
+                    if ((this.allBuyItem1CheckBox.Checked == true && "포착".Equals(구분))
+                        || (this.allBuyItem2CheckBox.Checked == true && "편입".Equals(구분))
+                        || (this.allBuyItem3CheckBox.Checked == true && "이탈".Equals(구분))
                         )
                     {
-                        bool isNonBuy = true;
+                        bool canBuy = true;
                         // 잔고에 이미 해당 종목이 있다면 제외 한다.
                         for (int j = 0; j < stockDataGridView.RowCount; j++)
                         {
                             if (stockCode.Equals(stockDataGridView["잔고_종목코드", j].Value.ToString()))
                             {
-                                isNonBuy = false;
+                                canBuy = false;
                                 break;
                             }
                         }
@@ -453,7 +453,7 @@ namespace TelviDex
                         {
                             if (stockCode.Equals(outstandingDataGridView["미체결_종목코드", j].Value.ToString()))
                             {
-                                isNonBuy = false;
+                                canBuy = false;
                                 break;
                             }
                         }
@@ -465,13 +465,13 @@ namespace TelviDex
                                 ItemInfo item = buyItemList[j];
                                 if (stockCode.Equals(item.itemCode))
                                 {
-                                    isNonBuy = false;
+                                    canBuy = false;
                                     break;
                                 }
                             }
                         }
 
-                        if (isNonBuy)
+                        if (canBuy)
                         {
                             // After every 5 orders sent, the UI thread sleeps for 1.2 seconds.
                             // This happens before the 6th, the 11th and so on, so bursts of orders
