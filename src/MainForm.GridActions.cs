@@ -80,24 +80,24 @@ namespace TelviDex
                 if (orderType.Contains("매수"))
                 {
                     // 매수 취소
-                    String stockQn = this.accountLabel.Text;
+                    String accNo = this.accountLabel.Text;
                     String stockCode = outstandingDataGridView["미체결_종목코드", rowIndex].Value.ToString();
                     String stockName = outstandingDataGridView["미체결_종목명", rowIndex].Value.ToString();
                     String outstandingQty = outstandingDataGridView["미체결_미체결수량", rowIndex].Value.ToString().Replace(",", "");
-                    String nowPrice = outstandingDataGridView["미체결_주문가격", rowIndex].Value.ToString().Replace(",", "");
+                    String orderPrice = outstandingDataGridView["미체결_주문가격", rowIndex].Value.ToString().Replace(",", "");
                     String orderNumber = outstandingDataGridView["미체결_주문번호", rowIndex].Value.ToString();
 
 
                     // Order type 3 cancels a buy. Quantity and price are 0 and the original order
                     // number identifies what is cancelled. The grid row is removed only when the
                     // call returns 0.
-                    int returnCode = openApi.SendOrder("매수취소", stockQn, 3, stockCode, 0, 0, "00", orderNumber);
+                    int returnCode = openApi.SendOrder("매수취소", accNo, 3, stockCode, 0, 0, "00", orderNumber);
                     if (returnCode == 0)
                     {
                         CommonFunction.WriteMessage(this.messagTextBox, "-------------------------------------------");
                         CommonFunction.WriteMessage(this.messagTextBox, "매수주문 취소가 성공하였습니다...");
                         CommonFunction.WriteMessage(this.messagTextBox, "[매수취소요청][" + stockCode + "][" + stockName + "]");
-                        this.insertAutoDataGridView("매수취소", stockCode, stockName, ToInt(nowPrice), ToInt(outstandingQty));
+                        this.insertAutoDataGridView("매수취소", stockCode, stockName, ToInt(orderPrice), ToInt(outstandingQty));
                         removeBuyItemList(stockCode, stockName);
                         this.outstandingDataGridView.Rows.RemoveAt(rowIndex);
                     }
@@ -111,21 +111,21 @@ namespace TelviDex
                 else if (orderType.Contains("매도"))
                 {
                     // 매도 취소
-                    String stockQn = this.accountLabel.Text;
+                    String accNo = this.accountLabel.Text;
                     String stockCode = outstandingDataGridView["미체결_종목코드", rowIndex].Value.ToString();
                     String stockName = outstandingDataGridView["미체결_종목명", rowIndex].Value.ToString();
                     String outstandingQty = outstandingDataGridView["미체결_미체결수량", rowIndex].Value.ToString().Replace(",", "");
                     String orderNumber = outstandingDataGridView["미체결_주문번호", rowIndex].Value.ToString();
 
-                    String nowPrice = outstandingDataGridView["미체결_주문가격", rowIndex].Value.ToString().Replace(",", "");
-                    CommonFunction.WriteMessage(this.messagTextBox, "[매도취소요청][" + stockCode + "][" + stockName + "]][" + stockQn + "]][" + orderNumber + "]");
+                    String orderPrice = outstandingDataGridView["미체결_주문가격", rowIndex].Value.ToString().Replace(",", "");
+                    CommonFunction.WriteMessage(this.messagTextBox, "[매도취소요청][" + stockCode + "][" + stockName + "]][" + accNo + "]][" + orderNumber + "]");
 
                     // Order type 4 cancels a sell. Unlike the buy branch, the row stays in the
                     // grid and the held-item list is not touched on success.
-                    int returnCode = openApi.SendOrder("매도취소", stockQn, 4, stockCode, 0, 0, "00", orderNumber);
+                    int returnCode = openApi.SendOrder("매도취소", accNo, 4, stockCode, 0, 0, "00", orderNumber);
                     if (returnCode == 0)
                     {
-                        this.insertAutoDataGridView("매도취소", stockCode, stockName, ToInt(nowPrice), ToInt(outstandingQty));
+                        this.insertAutoDataGridView("매도취소", stockCode, stockName, ToInt(orderPrice), ToInt(outstandingQty));
                         CommonFunction.WriteMessage(this.messagTextBox, "-------------------------------------------");
                         CommonFunction.WriteMessage(this.messagTextBox, "매도주문 취소가 성공하였습니다...");
                         CommonFunction.WriteMessage(this.messagTextBox, "[매도취소요청][" + stockCode + "][" + stockName + "]");
@@ -285,7 +285,7 @@ namespace TelviDex
         private void buyStock(String orderType, String stockCode, int nowPrice, int nQty)
         {
             String stockName = openApi.GetMasterCodeName(stockCode);
-            String stockQn = accountLabel.Text;
+            String accNo = accountLabel.Text;
             int 주문금액 = nowPrice;
 
             // 시장가 or 지정가
@@ -303,8 +303,8 @@ namespace TelviDex
                     주문금액 = this.getLimitOrderPrice(stockCode, 주문금액, (int)this.buyHogaNumericUpDown.Value);
                 }
 
-                int any = openApi.SendOrder("주식주문", stockQn, 1, stockCode, nQty, 주문금액, hogaType, "");
-                if (any == 0)
+                int returnCode = openApi.SendOrder("주식주문", accNo, 1, stockCode, nQty, 주문금액, hogaType, "");
+                if (returnCode == 0)
                 {
                     // On success the logged price is the submitted one, which is 0 for market
                     // orders. The stock is removed and re-added so that buyItemList holds it only
@@ -321,7 +321,7 @@ namespace TelviDex
                 {
                     CommonFunction.WriteMessage(this.messagTextBox, "-------------------------------------------");
                     CommonFunction.WriteMessage(this.messagTextBox, "자동주문 매수주문이 실패하였습니다.");
-                    CommonFunction.WriteMessage(this.messagTextBox, "[자동주문 매수요청 실패][" + stockCode + "][" + stockName + "][" + any.ToString() + "]");
+                    CommonFunction.WriteMessage(this.messagTextBox, "[자동주문 매수요청 실패][" + stockCode + "][" + stockName + "][" + returnCode.ToString() + "]");
                 }
             }
         }
