@@ -231,7 +231,7 @@ namespace TelviDex
             List<OrderModel> newOrderList = null;
             string msgConfig = "설정";
 
-            List<string> configList = new List<string>();
+            List<string> keyFailList = new List<string>();
             try
             {
                 // 1) 설정 병합 (같은 키만 덮어쓰고, 키 이름이 바뀐 항목은 매핑, 암호화 값은 다시 암호화)
@@ -239,7 +239,7 @@ namespace TelviDex
                 {
                     JObject targetConfig = JObject.Parse(CommonFunction.ReadFile(Constants.CONFIG_FILE_PATH));
 
-                    configCount = mergeConfig(srcConfig, targetConfig, sourceSalt, configKeyMap, configList);
+                    configCount = mergeConfig(srcConfig, targetConfig, sourceSalt, configKeyMap, keyFailList);
 
                     CommonFunction.WriteFile(Constants.CONFIG_FILE_PATH, JsonConvert.SerializeObject(targetConfig));
                 }
@@ -284,11 +284,11 @@ namespace TelviDex
             if (srcOrders != null)
                 msg.AppendLine("- 잔고설정 : 신규 " + addedOrderCount + "종목 / 갱신 " + updatedOrderCount + "종목");
             // Failed keys are listed so the user can re-enter them by hand.
-            if (configList.Count > 0)
+            if (keyFailList.Count > 0)
             {
                 msg.AppendLine();
                 msg.AppendLine("다음 항목은 복호화할 수 없어 가져오지 않았습니다. (다른 PC에서 저장된 설정)");
-                msg.AppendLine("- " + string.Join(", ", configList));
+                msg.AppendLine("- " + string.Join(", ", keyFailList));
                 msg.AppendLine("직접 다시 입력해 주세요.");
             }
             msg.AppendLine();
