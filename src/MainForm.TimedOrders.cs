@@ -113,7 +113,7 @@ namespace TelviDex
             // 매수 목록에 해당 종목을 삭제한다.
             for (int i = buyItemList.Count - 1; i >= 0; i--)
             {
-                ItemInfo item = (ItemInfo)buyItemList[i];
+                ItemInfo item = buyItemList[i];
                 if (종목코드.Equals(item.itemCode))
                 {
                     Console.WriteLine("[removeBuyItemList 빼준다][" + 종목코드 + " 주문요청][" + 종목명 + "]");
@@ -195,14 +195,12 @@ namespace TelviDex
         {
             // 시스템 클럭 표시
             var nowDateTime = DateTime.Now;
-            string nowTime1 = nowDateTime.ToString("MM-dd(ddd) HH:mm:ss");
-            string nowTime2 = nowDateTime.ToString("HH:mm:ss");
-            string nowTime3 = nowDateTime.ToString("HHmmss");
+            string clockText = nowDateTime.ToString("MM-dd(ddd) HH:mm:ss");
+            string nowTimeHHmmss = nowDateTime.ToString("HHmmss");
 
-            timerLabel.Text = nowTime1;
+            timerLabel.Text = clockText;
             // 현재 시간을 여러가지 형태로 가공해 둔다.
-            string stringSellTime1 = allSellDateTimePicker.Value.ToString("HH") + allSellDateTimePicker.Value.ToString("mm") + "00";
-            string stringSellTime2 = allSellDateTimePicker.Value.ToString("HH") + allSellDateTimePicker.Value.ToString("mm");
+            string stringSellTime = allSellDateTimePicker.Value.ToString("HH") + allSellDateTimePicker.Value.ToString("mm");
             string stringbuyTime = allBuyDateTimePicker.Value.ToString("HH") + allBuyDateTimePicker.Value.ToString("mm");
             string stringbuyTime2 = allBuy2DateTimePicker.Value.ToString("HH") + allBuy2DateTimePicker.Value.ToString("mm");
             string nowTime = DateTime.Now.ToString("HHmm");
@@ -212,7 +210,7 @@ namespace TelviDex
             // roughly every third tick. If a tick is skipped, that slot is lost. The three account
             // requests go out only when isRequestAccount has been set elsewhere, and the flag is
             // cleared so they are sent once per slot.
-            if (int.Parse(nowTime3) % 3 == 0)
+            if (int.Parse(nowTimeHHmmss) % 3 == 0)
             {
                 isAccount = true;
                 isAccount2 = true;
@@ -233,7 +231,7 @@ namespace TelviDex
             }
 
             // 전체청산
-            if (allSellCheckBox.Checked == true && stringSellTime2.Equals(nowTime) && isTrading && isAllSell)
+            if (allSellCheckBox.Checked == true && stringSellTime.Equals(nowTime) && isTrading && isAllSell)
             {
                 // The flag is cleared before the sell starts. The sell time is compared only to
                 // the minute, so without this the sell would fire on every tick of that minute.
@@ -249,7 +247,7 @@ namespace TelviDex
             }
 
             //매수,매도 주문취소
-            if (int.Parse(nowTime3) % 2 == 0)
+            if (int.Parse(nowTimeHHmmss) % 2 == 0)
             {
                 for (int i = 0; i < outstandingDataGridView.RowCount; i++)
                 {
@@ -278,14 +276,13 @@ namespace TelviDex
                             // With an order at 09:30:15 and a 30 second wait, the deadline is
                             // 093045, so the cancel fires from 093046 on. If the wait crosses
                             // midnight, the deadline wraps to a small number like 000010.
-                            if (ToInt(nowTime3) > ToInt(stringDelayTime))
+                            if (ToInt(nowTimeHHmmss) > ToInt(stringDelayTime))
                             {
                                 string sAccNo = accountLabel.Text;
                                 string sCode = outstandingDataGridView["미체결_종목코드", i].Value.ToString();
                                 string sName = outstandingDataGridView["미체결_종목명", i].Value.ToString();
                                 string notTradeNumber = outstandingDataGridView["미체결_미체결수량", i].Value.ToString().Replace(",", "");
                                 string orgOrderNo = outstandingDataGridView["미체결_주문번호", i].Value.ToString();
-                                string hogaGb = this.optionBuyComboBox.Text.Substring(0, 2);
 
                                 // Order type 3 cancels the buy identified by orgOrderNo. Quantity
                                 // 0 and price 0 are passed as they stand.
@@ -330,17 +327,16 @@ namespace TelviDex
                             DateTime delayTime = orderTime.AddSeconds((double)sellWaitSecondNumericUpDown.Value);
                             String stringDelayTime = delayTime.ToString("HHmmss");
 
-                            Console.WriteLine("[nowTime2][" + nowTime3 + "]");
+                            Console.WriteLine("[nowTime2][" + nowTimeHHmmss + "]");
                             Console.WriteLine("[stringDelayTime][" + stringDelayTime + "]");
                             
-                            if (ToInt(nowTime3) > ToInt(stringDelayTime))
+                            if (ToInt(nowTimeHHmmss) > ToInt(stringDelayTime))
                             {
                                 string sAccNo = accountLabel.Text;
                                 string sCode = outstandingDataGridView["미체결_종목코드", i].Value.ToString();
                                 string sName = outstandingDataGridView["미체결_종목명", i].Value.ToString();
                                 string notTradeNumber = outstandingDataGridView["미체결_미체결수량", i].Value.ToString().Replace(",", "");
                                 string orgOrderNo = outstandingDataGridView["미체결_주문번호", i].Value.ToString();
-                                string hogaGb = this.optionBuyComboBox.Text.Substring(0, 2);
 
                                 // Order type 4 cancels the sell identified by orgOrderNo. If the
                                 // direct option is on, the unfilled quantity is then re-sold at
@@ -415,7 +411,7 @@ namespace TelviDex
             {
                 string stockCode = this.conditionItemDataGridView["조건종목_종목코드", i].Value.ToString();
                 string stockName = this.conditionItemDataGridView["조건종목_종목명", i].Value.ToString();
-                string str검색식코드 = this.conditionItemDataGridView["조건종목_구분", i].Value.ToString();
+                string 구분 = this.conditionItemDataGridView["조건종목_구분", i].Value.ToString();
                 string 조건식명 = this.conditionItemDataGridView["조건종목_조건식", i].Value.ToString();
                 
                 // stockCount begins at the number of holding rows and grows by one with each order
@@ -434,21 +430,21 @@ namespace TelviDex
                     }
                     else
                     {
-                        nowPrice = int.Parse(value.ToString().Replace(",", ""));
+                        nowPrice = int.Parse(value.Replace(",", ""));
                     }
 
-                    if ((this.allBuyItem1CheckBox.Checked == true && "포착".Equals(str검색식코드))
-                        || (this.allBuyItem2CheckBox.Checked == true && "편입".Equals(str검색식코드))
-                        || (this.allBuyItem3CheckBox.Checked == true && "이탈".Equals(str검색식코드))
+                    if ((this.allBuyItem1CheckBox.Checked == true && "포착".Equals(구분))
+                        || (this.allBuyItem2CheckBox.Checked == true && "편입".Equals(구분))
+                        || (this.allBuyItem3CheckBox.Checked == true && "이탈".Equals(구분))
                         )
                     {
-                        bool isNonBuy = true;
+                        bool canBuy = true;
                         // 잔고에 이미 해당 종목이 있다면 제외 한다.
                         for (int j = 0; j < stockDataGridView.RowCount; j++)
                         {
                             if (stockCode.Equals(stockDataGridView["잔고_종목코드", j].Value.ToString()))
                             {
-                                isNonBuy = false;
+                                canBuy = false;
                                 break;
                             }
                         }
@@ -457,7 +453,7 @@ namespace TelviDex
                         {
                             if (stockCode.Equals(outstandingDataGridView["미체결_종목코드", j].Value.ToString()))
                             {
-                                isNonBuy = false;
+                                canBuy = false;
                                 break;
                             }
                         }
@@ -466,16 +462,16 @@ namespace TelviDex
                         {
                             for (int j = 0; j < buyItemList.Count; j++)
                             {
-                                ItemInfo item = (ItemInfo)buyItemList[j];
+                                ItemInfo item = buyItemList[j];
                                 if (stockCode.Equals(item.itemCode))
                                 {
-                                    isNonBuy = false;
+                                    canBuy = false;
                                     break;
                                 }
                             }
                         }
 
-                        if (isNonBuy)
+                        if (canBuy)
                         {
                             // After every 5 orders sent, the UI thread sleeps for 1.2 seconds.
                             // This happens before the 6th, the 11th and so on, so bursts of orders
@@ -808,7 +804,6 @@ namespace TelviDex
             {
                 // 매도제외 설정
                 int rowIndex = e.RowIndex;
-                string stockCode = stockDataGridView["잔고_종목코드", rowIndex].Value.ToString();
                 string stockName = stockDataGridView["잔고_종목명", rowIndex].Value.ToString();
                 bool sellExclude = Convert.ToBoolean(stockDataGridView["잔고_매도제외", rowIndex].Value);
 
@@ -823,7 +818,6 @@ namespace TelviDex
             {
                 // 매수제외 설정
                 int rowIndex = e.RowIndex;
-                string stockCode = stockDataGridView["잔고_종목코드", rowIndex].Value.ToString();
                 string stockName = stockDataGridView["잔고_종목명", rowIndex].Value.ToString();
                 bool buyExclude = Convert.ToBoolean(stockDataGridView["잔고_매수제외", rowIndex].Value);
 
