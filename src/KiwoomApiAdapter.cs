@@ -80,7 +80,7 @@ namespace TelviDex
                 {
                     // BeginInvoke is asynchronous, so the WS or timer thread does not wait for the
                     // UI handler and a busy UI thread cannot stall receiving.
-                    _uiControl.BeginInvoke((Delegate)action);
+                    _uiControl.BeginInvoke(action);
                 }
                 else
                 {
