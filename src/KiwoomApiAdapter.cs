@@ -105,9 +105,8 @@ namespace TelviDex
                 // ends the connect and reports the login return code.
                 if (res != null)
                 {
-                    string msg = res;
                     int code = _rest.LoginReturnCode;
-                    FireOnUI(() => OnEventConnect?.Invoke(this, new KiwoomEventConnectArgs { ReturnCode = code, ReturnMsg = msg }));
+                    FireOnUI(() => OnEventConnect?.Invoke(this, new KiwoomEventConnectArgs { ReturnCode = code, ReturnMsg = res }));
                     return;
                 }
 
@@ -532,8 +531,7 @@ namespace TelviDex
         private const int ACTIVE_HOUR_END = 20;
         private static bool IsWithinActiveHours()
         {
-            var now = DateTime.Now;
-            int h = now.Hour;
+            int h = DateTime.Now.Hour;
             // Uses local time, with the end hour exclusive: 19:59 is inside the window and 20:00
             // is outside.
             return h >= ACTIVE_HOUR_START && h < ACTIVE_HOUR_END;
