@@ -891,16 +891,16 @@ namespace TelviDex
             string seqKey   = string.IsNullOrEmpty(condSeq) ? "" : int.Parse(condSeq).ToString();
             string condName = Common.conditionObjectList.Find(o => o.조건식번호 == seqKey)?.조건식명 ?? "";
 
-            var obAsArray = obj["data"] as JArray;
-            if (obAsArray == null)
+            var dataArr = obj["data"] as JArray;
+            if (dataArr == null)
             {
                 Console.WriteLine("[KiwoomWS] CNSRREQ data 없음");
                 return;
             }
 
-            Console.WriteLine($"[KiwoomWS] CNSRREQ condSeq={condSeq} condNm={condName} 종목수={obAsArray.Count}");
+            Console.WriteLine($"[KiwoomWS] CNSRREQ condSeq={condSeq} condNm={condName} 종목수={dataArr.Count}");
 
-            foreach (var entry in obAsArray)
+            foreach (var entry in dataArr)
             {
                 string rawCode = entry["jmcode"]?.ToString() ?? entry["stk_cd"]?.ToString();
                 // 종목코드는 KV.Code로 정규화
@@ -948,12 +948,12 @@ namespace TelviDex
             // Field 9001 is preferred, and the entry's item is used only when 9001 is missing.
             string stockCode = KV.Code(values["9001"]?.ToString() ?? rawItem);
             string fillTime  = values["20"]?.ToString()  ?? "";
-            string busiType  = values["907"]?.ToString() ?? "";   // 매도수구분
+            string buySellType = values["907"]?.ToString() ?? "";   // 매도수구분
             // Passed through as received. An absent field gives an empty string, not a default of
             // "I".
             string entType   = values["843"]?.ToString() ?? "";   // I=편입, O=편출
 
-            Console.WriteLine($"[KiwoomWS] REAL 02 condSeq={rawSeq} condNm={condName} stock={stockCode} 편입편출={entType} time={fillTime} 매도수={busiType}");
+            Console.WriteLine($"[KiwoomWS] REAL 02 condSeq={rawSeq} condNm={condName} stock={stockCode} 편입편출={entType} time={fillTime} 매도수={buySellType}");
 
             var result = new WsRealConditionData
             {
@@ -963,7 +963,7 @@ namespace TelviDex
                 CondName  = condName,
                 EntType   = entType,
                 FillTime  = fillTime,
-                BuySellType = busiType
+                BuySellType = buySellType
             };
 
             OnReceiveRealCondition?.Invoke(this, result);
