@@ -557,8 +557,7 @@ namespace TelviDex
                         break;
                     }
 
-                    string rawMsg = sb.ToString();
-                    ParseJsonMessage(rawMsg);
+                    ParseJsonMessage(sb.ToString());
                 }
                 catch (OperationCanceledException)
                 {
