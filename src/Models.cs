@@ -10,14 +10,14 @@ namespace TelviDex
         {
         }
 
-        public StockBalance(string value1, string value2, double value3, double value4, double value5, double value6)
+        public StockBalance(string 종목코드, string 종목명, double 평가손익, double 수익률, double 매입가, double 현재가)
         {
-            this.종목코드 = value1;
-            this.종목명 = value2;
-            this.평가손익 = value3;
-            this.수익률 = value4;
-            this.매입가 = value5;
-            this.현재가 = value6;
+            this.종목코드 = 종목코드;
+            this.종목명 = 종목명;
+            this.평가손익 = 평가손익;
+            this.수익률 = 수익률;
+            this.매입가 = 매입가;
+            this.현재가 = 현재가;
         }
         public string 종목코드 { get; set; }
         public string 종목명 { get; set; }
@@ -35,17 +35,17 @@ namespace TelviDex
         {
         }
 
-        public StockInfo(string value1, int value2, int value3, int value4, int value5, int value6, double value7, int value8, int value9)
+        public StockInfo(string 날짜, int 시가, int 고가, int 저가, int 종가, int 전일비, double 등락률, int 거래량, int 금액)
         {
-            this.날짜 = value1;
-            this.시가 = value2;
-            this.고가 = value3;
-            this.저가 = value4;
-            this.종가 = value5;
-            this.전일비 = value6;
-            this.등락률 = value7;
-            this.거래량 = value8;
-            this.금액 = value9;
+            this.날짜 = 날짜;
+            this.시가 = 시가;
+            this.고가 = 고가;
+            this.저가 = 저가;
+            this.종가 = 종가;
+            this.전일비 = 전일비;
+            this.등락률 = 등락률;
+            this.거래량 = 거래량;
+            this.금액 = 금액;
         }
         public string 날짜 { get; set; }
         public int 시가 { get; set; }
@@ -66,17 +66,17 @@ namespace TelviDex
         {
         }
 
-        public OutstandingOrder(string value1, string value2, string value3, int value4, int value5, int value6, string value7, string value8, int value9)
+        public OutstandingOrder(string 주문번호, string 종목코드, string 종목명, int 주문수량, int 주문가격, int 미체결수량, string 주문구분, string 시간, int 현재가)
         {
-            this.주문번호 = value1;
-            this.종목코드 = value2;
-            this.종목명 = value3;
-            this.주문수량 = value4;
-            this.주문가격 = value5;
-            this.미체결수량 = value6;
-            this.주문구분 = value7;
-            this.시간 = value8;
-            this.현재가 = value9;
+            this.주문번호 = 주문번호;
+            this.종목코드 = 종목코드;
+            this.종목명 = 종목명;
+            this.주문수량 = 주문수량;
+            this.주문가격 = 주문가격;
+            this.미체결수량 = 미체결수량;
+            this.주문구분 = 주문구분;
+            this.시간 = 시간;
+            this.현재가 = 현재가;
         }
         public string 주문번호 { get; set; }
         public string 종목코드 { get; set; }
@@ -95,11 +95,11 @@ namespace TelviDex
         public ConditonObject()
         {
         }
-        public ConditonObject(string value1, string value2)
+        public ConditonObject(string 조건식번호, string 조건식명)
         {
             //조건번호는 C#보낸후돌아온다음 정수형으로 파씽되므로 더미데이트도 정수형으로변환해줘야됨
-            this.조건식번호 = int.Parse(value1).ToString();
-            this.조건식명 = value2;
+            this.조건식번호 = int.Parse(조건식번호).ToString();
+            this.조건식명 = 조건식명;
             // Starts empty, but the parameterless constructor leaves this null, for example after
             // JSON deserialization without the field.
             this.itemObjetList = new List<ItemObject>();
@@ -118,14 +118,14 @@ namespace TelviDex
         {
         }
 
-        public ItemObject(string value1, string value2, Int64 value3, string value4, int value5, int value6)
+        public ItemObject(string 종목코드, string 종목명, Int64 현재가, string 등락률, int 전일대비, int 거래량)
         {
-            this.종목코드 = value1;
-            this.종목명 = value2;
-            this.현재가 = value3;
-            this.등락률 = value4;
-            this.전일대비 = value5;
-            this.거래량 = value6;
+            this.종목코드 = 종목코드;
+            this.종목명 = 종목명;
+            this.현재가 = 현재가;
+            this.등락률 = 등락률;
+            this.전일대비 = 전일대비;
+            this.거래량 = 거래량;
         }
 
         public string 종목코드 { get; set; }
