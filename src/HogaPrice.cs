@@ -160,10 +160,10 @@ namespace TelviDex
             string market = getMarket(itemCode);
             // 호가단위 종목별 동적 계산
             double unit = clacHogaUnit(currentPrice * rate, market);
-            double pricPluslMinusRange = currentPrice * rate;
+            double targetPrice = currentPrice * rate;
             // Rounded up to whole ticks. Example: 10,000 at rate 1.03 gives 300 / 50 = 6 ticks.
             // plusMinus then sets the direction, and its size scales the count.
-            int plusMinusTickCount = (int)Math.Ceiling((pricPluslMinusRange - currentPrice) / unit);
+            int plusMinusTickCount = (int)Math.Ceiling((targetPrice - currentPrice) / unit);
             plusMinusTickCount = plusMinusTickCount * plusMinus;
             return getHogaPrice(currentPrice, plusMinusTickCount, itemCode);
         }
