@@ -161,7 +161,7 @@ namespace TelviDex
             // 호가단위 종목별 동적 계산
             double unit = clacHogaUnit(currentPrice * rate, market);
             double targetPrice = currentPrice * rate;
-            // Rounded up to whole ticks. Example: 10,000 at rate 1.03 gives 300 / 50 = 6 ticks.
+            // Rounded up to whole ticks. Example: 10,000 at rate 1.03 gives 300 / 10 = 30 ticks.
             // plusMinus then sets the direction, and its size scales the count.
             int plusMinusTickCount = (int)Math.Ceiling((targetPrice - currentPrice) / unit);
             plusMinusTickCount = plusMinusTickCount * plusMinus;

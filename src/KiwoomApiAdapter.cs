@@ -758,16 +758,13 @@ namespace TelviDex
         {
             // Unlike the other reconnect paths, this one connects the WebSocket with an approval
             // key rather than the AccessToken.
-            var loginErr = await _rest.Login(AppKeyPublic, SecretKeyPublic);
+            var loginErr = await _rest.Login(_rest.AppKey, _rest.SecretKey);
             if (loginErr == null)
             {
                 var approvalKey = await _rest.GetApprovalKey();
                 await _ws.ConnectAsync(approvalKey);
             }
         }
-
-        private string AppKeyPublic => _rest.AppKey;
-        private string SecretKeyPublic => _rest.SecretKey;
 
         /// <summary>
         /// WebSocket 상태 메시지 → OnReceiveMsg 이벤트 발생

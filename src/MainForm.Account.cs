@@ -130,8 +130,8 @@ namespace TelviDex
             // The three loads are started without awaiting, so they run at the same time on the UI
             // thread. Their order of completion is not fixed.
             requestAccount();
-            requestAccount2();
-            requestAccount3();
+            requestUnfilledOrders();
+            requestTodayRealizedProfit();
         }
 
         // 계좌 잔고 조회
@@ -392,7 +392,7 @@ namespace TelviDex
         }
 
         // 계좌 잔고 조회 2 (미체결)
-        private async Task requestAccount2()
+        private async Task requestUnfilledOrders()
         {
             // This check returns silently, since requestAccount already warns about the same
             // conditions.
@@ -431,7 +431,7 @@ namespace TelviDex
         }
 
         // 계좌 잔고 조회 3 (당일 매매손익 상세)
-        private async Task requestAccount3()
+        private async Task requestTodayRealizedProfit()
         {
             if (!Common.isLogin || string.IsNullOrEmpty(this.accountLabel.Text))
             {

@@ -503,8 +503,8 @@ namespace TelviDex
                     nameLabel.Text = accName + "키움 로그인 되었습니다.";
 
                     requestAccount();
-                    requestAccount2();
-                    requestAccount3();
+                    requestUnfilledOrders();
+                    requestTodayRealizedProfit();
 
                     getCodeListByMarket();
 

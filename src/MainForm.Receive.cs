@@ -250,8 +250,8 @@ namespace TelviDex
                             // All three account queries are sent only on a full fill, so partial
                             // fills never refresh balances.
                             requestAccount();
-                            requestAccount2();
-                            requestAccount3();
+                            requestUnfilledOrders();
+                            requestTodayRealizedProfit();
                         }
                         else
                         {

@@ -76,10 +76,10 @@ namespace TelviDex
                     requestAccount();
                     break;
                 case 1:
-                    requestAccount2();
+                    requestUnfilledOrders();
                     break;
                 case 2:
-                    requestAccount3();
+                    requestTodayRealizedProfit();
                     break;
 
             }

@@ -221,10 +221,10 @@ namespace TelviDex
                     this.requestAccount();
 
                     // 계좌정보에 정보를 요청한다.
-                    this.requestAccount2();
+                    this.requestUnfilledOrders();
 
                     // 계좌잔고평가내역에 정보를 요청한다.
-                    this.requestAccount3();
+                    this.requestTodayRealizedProfit();
 
                     isRequestAccount = false;
                 }
